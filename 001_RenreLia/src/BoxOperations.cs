@@ -24,7 +24,7 @@ namespace RenreLia
             bool result = false;
             try
             {
-                var client = new RestClient("https://upload.box.com/api/2.0");
+                var client = new RestClient(Properties.Settings.Default.BoxUploadUrl);
                 var request = new RestRequest("/files", Method.POST);
                 request.AddParameter("parent_id", 0);
                 request.AddHeader("Authorization", "Bearer " + accessToken);

@@ -26,10 +26,10 @@ namespace MisaRa
         private const string _paramResource = "resource";
         private const string _paramGrant_Type = "grant_type";
         private const string _typeAuthCode = "authorization_code";
-        private const string _redirectLanreviaWebsite = "https://www.scanner-vendor.example";
+        internal const string _redirectLanreviaWebsite = "https://www.scanner-vendor.example";
         private const string _serviceResourceGraph = "https://graph.microsoft.com/";
-        private const string _serviceResourceCapability = "https://api.office.com/discovery/";
-        private const string _serviceUrlForBusiness = "https://api.office.com/discovery/v2.0/me/services";
+        internal const string _serviceResourceCapability = "https://api.office.com/discovery/";
+        private static string _serviceUrlForBusiness => Properties.Settings.Default.OneDriveDiscoveryUrl;
         private const string _queryParamerters = "?$filter=capability eq 'MyFiles' and serviceApiVersion eq 'v2.0'";
         private const string _queryParameters1 = "&$select=serviceResourceId,capability,serviceApiVersion,serviceEndpointUri";
         /// <summary>
@@ -41,12 +41,12 @@ namespace MisaRa
         /// Personal accounts use the v2.0 token endpoint, which takes no "resource" parameter. None
         /// of the personal requests below send one.
         /// </summary>
-        private const string _serverUrlForPersonal = "https://login.microsoftonline.com/common/oauth2/v2.0/token";
+        private static string _serverUrlForPersonal => Properties.Settings.Default.OneDrivePersonalTokenUrl;
         /// <summary>
         /// Business accounts use the v1 token endpoint, where every request must name a "resource".
         /// The token is only valid for that resource.
         /// </summary>
-        private const string _serverUrlForBusiness = "https://login.microsoftonline.com/common/oauth2/token";
+        private static string _serverUrlForBusiness => Properties.Settings.Default.OneDriveBusinessTokenUrl;
       
         #endregion
 
@@ -182,7 +182,7 @@ namespace MisaRa
         /// </summary>
         public bool IsServiceAccessAvailable()
         {
-            if (OneDriveAuthorization.clientType == ClientType.Personal)
+            if (OneDriveAuthorization.clientType == LanvaNia.OneDrive.AccountType.Personal)
             {
                 // Without a refresh token there is no way to get a new access token, so the check
                 // stops before any network call. After a clear the refresh token is empty, so this

@@ -1561,7 +1561,7 @@ namespace PrinoDex
 
         public void DetectFace(System.Drawing.Bitmap src, ref System.Drawing.Bitmap dest, ref long rectArea)
         {
-            m_ImageProcessing.DetectFace(src, ref dest, out rectArea);
+            m_ImageProcessing.DetectFace(src, ref dest, ref rectArea);
         }
 
 

@@ -27,6 +27,11 @@ namespace BelroDex.AuthorizationUI
 
         }
 
+        /// <summary>
+        /// The consent code read from the page, kept for the caller once the dialog has closed.
+        /// </summary>
+        public string AuthorizationCode { get; private set; }
+
         private Uri NavigateURL
         {
             get
@@ -69,6 +74,7 @@ namespace BelroDex.AuthorizationUI
                         int ixEnd = text.IndexOf("</H1>",ixStart);
                         code = text.Substring(ixStart, ixEnd - ixStart);
                     }
+                    AuthorizationCode = code;
                     Close();
                 }
             }
