@@ -156,7 +156,7 @@ namespace GdPicture12
             if (format != PixelFormat.Format1bppIndexed && format != PixelFormat.Format8bppIndexed && format != PixelFormat.Format24bppRgb)
                 format = PixelFormat.Format32bppArgb;
             var bmp = new Bitmap(w, h, format);
-            bmp.SetResolution(dpiX, dpiY);
+            bmp.SetResolution(dpiX > 0 ? dpiX : 96, dpiY > 0 ? dpiY : 96);
             if (format == PixelFormat.Format8bppIndexed)
             {
                 ColorPalette pal = bmp.Palette;
@@ -625,9 +625,19 @@ namespace GdPicture12
             return WritePdf(_tiffs[tiff], path, author, creator, keywords, title, subject);
         }
 
+        /// <summary>
+        /// Puts the image on the clipboard as a bitmap and as PNG (the form Mono's clipboard can
+        /// hand back).
+        /// </summary>
         public GdPictureStatus CopyToClipboard(int img)
         {
-            Clipboard.SetImage(To32(_images[img]));
+            Bitmap bmp = To32(_images[img]);
+            var png = new MemoryStream();
+            bmp.Save(png, ImageFormat.Png);
+            var data = new DataObject();
+            data.SetImage(bmp);
+            data.SetData("PNG", png);
+            Clipboard.SetDataObject(data, true);
             return GdPictureStatus.OK;
         }
 
