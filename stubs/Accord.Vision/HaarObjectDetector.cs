@@ -51,15 +51,11 @@ namespace Accord.Vision.Detection
         {
             int w = image.Width, h = image.Height;
             var px = new int[w * h];
-            using (var c = new Bitmap(w, h, PixelFormat.Format32bppArgb))
-            {
-                using (Graphics g = Graphics.FromImage(c))
-                    g.DrawImage(image, new Rectangle(0, 0, w, h), 0, 0, w, h, GraphicsUnit.Pixel);
-                BitmapData d = c.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                for (int y = 0; y < h; y++)
-                    Marshal.Copy(d.Scan0 + y * d.Stride, px, y * w, w);
-                c.UnlockBits(d);
-            }
+            // Read through LockBits: libgdiplus crashes when a bitmap that was drawn from is turned.
+            BitmapData d = image.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < h; y++)
+                Marshal.Copy(d.Scan0 + y * d.Stride, px, y * w, w);
+            image.UnlockBits(d);
             var seen = new bool[w * h];
             var found = new List<Rectangle>();
             var stack = new Stack<int>();

@@ -118,9 +118,13 @@ namespace DebenuPDFLibraryDLL1011
             return 1;
         }
 
+        /// <summary>
+        /// The document as PDF bytes; null when its page has no size, which a PDF cannot hold.
+        /// </summary>
         public static byte[] SaveToString(int id)
         {
             Instance i = Get(id);
+            if (i.PageWidth <= 0 || i.PageHeight <= 0) return null;
             using (var doc = new PdfDocument())
             using (var ms = new MemoryStream())
             {

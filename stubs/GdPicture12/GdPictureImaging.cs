@@ -132,20 +132,12 @@ namespace GdPicture12
         internal static int[] ReadArgb(Bitmap bmp)
         {
             int w = bmp.Width, h = bmp.Height;
-            using (var c = new Bitmap(w, h, PixelFormat.Format32bppArgb))
-            {
-                using (Graphics g = Graphics.FromImage(c))
-                {
-                    g.Clear(Color.White);
-                    g.DrawImage(bmp, new Rectangle(0, 0, w, h), 0, 0, w, h, GraphicsUnit.Pixel);
-                }
-                var px = new int[w * h];
-                BitmapData d = c.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                for (int y = 0; y < h; y++)
-                    Marshal.Copy(d.Scan0 + y * d.Stride, px, y * w, w);
-                c.UnlockBits(d);
-                return px;
-            }
+            var px = new int[w * h];
+            BitmapData d = bmp.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < h; y++)
+                Marshal.Copy(d.Scan0 + y * d.Stride, px, y * w, w);
+            bmp.UnlockBits(d);
+            return px;
         }
 
         /// <summary>
