@@ -31,10 +31,12 @@ namespace LanreviaNuanceSearchablePDF
         public static bool ConvertToSearchablePDFInPlace(string path)
         {
             string work = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            // The programs run outside the runtime, so they get the path with this system's separator.
+            string file = path.Replace('\\', Path.DirectorySeparatorChar);
             try
             {
                 Directory.CreateDirectory(work);
-                if (!Run("pdftoppm", string.Format("-r {0} -png \"{1}\" \"{2}\"", RenderDpi, path, Path.Combine(work, "page"))))
+                if (!Run("pdftoppm", string.Format("-r {0} -png \"{1}\" \"{2}\"", RenderDpi, file, Path.Combine(work, "page"))))
                     return false;
                 string[] pages = Directory.GetFiles(work, "page*.png").OrderBy(p => p, StringComparer.Ordinal).ToArray();
                 if (pages.Length == 0)

@@ -580,14 +580,14 @@ namespace PrinoDex
                 case 2: // jpeg
                     sExt = "jpg";
                     break;
-                case 3:
-                    sExt = "tiff";
-                    break;
-                case 0:// "tiff" :
-                    sExt = "tiff";
-                    break;
-                case 1:// "pdf" :
+                case 3: // searchable pdf
                     sExt = "pdf";
+                    break;
+                case 0:// "pdf" :
+                    sExt = "pdf";
+                    break;
+                case 1:// "tiff" :
+                    sExt = "tiff";
                     break;
             }
             return sExt;

@@ -1,5 +1,5 @@
-// Stand-in for the GdPicture 12 imaging SDK (not served). Image handles are ints owned by this
-// instance, 0 meaning none. The work is done on System.Drawing, PDFs are written with PDFsharp,
+// Stand-in for the GdPicture 12 imaging SDK (not served). Image handles are ints, 0 meaning none,
+// valid in every instance of the program, as PrinoDex hands its scanned images to ZalteTor's. The work is done on System.Drawing, PDFs are written with PDFsharp,
 // printing goes through System.Drawing.Printing and the clipboard through Windows Forms. The TWAIN
 // members are in GdPictureImaging.Twain.cs.
 using System;
@@ -19,19 +19,22 @@ namespace GdPicture12
 {
     public partial class GdPictureImaging
     {
-        private readonly Dictionary<int, Bitmap> _images = new Dictionary<int, Bitmap>();
-        private readonly Dictionary<int, List<Bitmap>> _tiffs = new Dictionary<int, List<Bitmap>>();
-        private int _lastHandle;
+        private static readonly Dictionary<int, Bitmap> _images = new Dictionary<int, Bitmap>();
+        private static readonly Dictionary<int, List<Bitmap>> _tiffs = new Dictionary<int, List<Bitmap>>();
+        private static int _lastHandle;
         private string _printer;
         private bool _showPrintingProgress = true;
         private PrintAlignment _printAlignment = PrintAlignment.PrintAlignmentTopLeft;
 
         #region Handles
 
-        private int Add(Bitmap bmp)
+        private static int Add(Bitmap bmp)
         {
-            _images[++_lastHandle] = bmp;
-            return _lastHandle;
+            lock (_images)
+            {
+                _images[++_lastHandle] = bmp;
+                return _lastHandle;
+            }
         }
 
         private void Replace(int img, Bitmap bmp)
@@ -553,14 +556,21 @@ namespace GdPicture12
                 var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                 var parameters = new EncoderParameters(1);
                 parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-                rgb.Save(path, codec, parameters);
+                var ms = new MemoryStream();
+                rgb.Save(ms, codec, parameters);
+                File.WriteAllBytes(path, ms.ToArray());
             }
             return GdPictureStatus.OK;
         }
 
         public GdPictureStatus SaveAsTIFF(int img, string path, TiffCompression compression)
         {
-            _images[img].Save(path, ImageFormat.Tiff);
+            // libgdiplus encodes no indexed TIFF: grey and black-and-white pages go out as RGB.
+            Bitmap bmp = _images[img];
+            var ms = new MemoryStream();
+            using (Bitmap rgb = Make(ReadArgb(bmp), bmp.Width, bmp.Height, PixelFormat.Format24bppRgb, bmp.HorizontalResolution, bmp.VerticalResolution))
+                rgb.Save(ms, ImageFormat.Tiff);
+            File.WriteAllBytes(path, ms.ToArray());
             return GdPictureStatus.OK;
         }
 
@@ -601,8 +611,11 @@ namespace GdPicture12
         public int TiffCreateMultiPageFromGdPictureImage(int img)
         {
             if (!_images.ContainsKey(img)) return 0;
-            _tiffs[++_lastHandle] = new List<Bitmap> { Copy(_images[img]) };
-            return _lastHandle;
+            lock (_images)
+            {
+                _tiffs[++_lastHandle] = new List<Bitmap> { Copy(_images[img]) };
+                return _lastHandle;
+            }
         }
 
         public GdPictureStatus TiffAppendPageFromGdPictureImage(int tiff, int img)
