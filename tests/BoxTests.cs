@@ -15,11 +15,11 @@ namespace Tests
         {
             _cloud = cloud;
             var s = RenreLia.Properties.Settings.Default;
-            s.BoxAuthorizeUrl = cloud.Url("box/api/oauth2/authorize");
-            s.BoxTokenUrl = cloud.Url("box/oauth2/token");
-            s.BoxRevokeUrl = cloud.Url("box/oauth2/revoke");
-            s.BoxApiUrl = cloud.Url("box/2.0");
-            s.BoxUploadUrl = cloud.Url("box/upload/2.0");
+            s["BoxAuthorizeUrl"] = cloud.Url("box/api/oauth2/authorize");
+            s["BoxTokenUrl"] = cloud.Url("box/oauth2/token");
+            s["BoxRevokeUrl"] = cloud.Url("box/oauth2/revoke");
+            s["BoxApiUrl"] = cloud.Url("box/2.0");
+            s["BoxUploadUrl"] = cloud.Url("box/upload/2.0");
         }
 
         private static Dictionary<string, string> NewSettings() => new Dictionary<string, string>

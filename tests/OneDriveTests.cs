@@ -15,10 +15,10 @@ namespace Tests
         {
             _cloud = cloud;
             var s = MisaRa.Properties.Settings.Default;
-            s.OneDrivePersonalTokenUrl = cloud.Url("onedrive/common/oauth2/v2.0/token");
-            s.OneDriveBusinessTokenUrl = cloud.Url("onedrive/common/oauth2/token");
-            s.OneDriveDiscoveryUrl = cloud.Url("onedrive/discovery/v2.0/me/services");
-            s.OneDriveGraphUrl = cloud.Url("onedrive/graph/");
+            s["OneDrivePersonalTokenUrl"] = cloud.Url("onedrive/common/oauth2/v2.0/token");
+            s["OneDriveBusinessTokenUrl"] = cloud.Url("onedrive/common/oauth2/token");
+            s["OneDriveDiscoveryUrl"] = cloud.Url("onedrive/discovery/v2.0/me/services");
+            s["OneDriveGraphUrl"] = cloud.Url("onedrive/graph/");
         }
 
         private static Dictionary<string, string> NewSettings()

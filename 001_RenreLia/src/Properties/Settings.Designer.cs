@@ -13,39 +13,34 @@ namespace RenreLia.Properties {
             }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://account.box.com/api/oauth2/authorize")]
         public string BoxAuthorizeUrl {
             get { return ((string)(this["BoxAuthorizeUrl"])); }
-            set { this["BoxAuthorizeUrl"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://api.box.com/oauth2/token")]
         public string BoxTokenUrl {
             get { return ((string)(this["BoxTokenUrl"])); }
-            set { this["BoxTokenUrl"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://api.box.com/oauth2/revoke")]
         public string BoxRevokeUrl {
             get { return ((string)(this["BoxRevokeUrl"])); }
-            set { this["BoxRevokeUrl"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://api.box.com/2.0")]
         public string BoxApiUrl {
             get { return ((string)(this["BoxApiUrl"])); }
-            set { this["BoxApiUrl"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://upload.box.com/api/2.0")]
         public string BoxUploadUrl {
             get { return ((string)(this["BoxUploadUrl"])); }
-            set { this["BoxUploadUrl"] = value; }
         }
     }
 }

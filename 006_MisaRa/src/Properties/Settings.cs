@@ -13,32 +13,28 @@ namespace MisaRa.Properties {
             }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://login.microsoftonline.com/common/oauth2/v2.0/token")]
         public string OneDrivePersonalTokenUrl {
             get { return ((string)(this["OneDrivePersonalTokenUrl"])); }
-            set { this["OneDrivePersonalTokenUrl"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://login.microsoftonline.com/common/oauth2/token")]
         public string OneDriveBusinessTokenUrl {
             get { return ((string)(this["OneDriveBusinessTokenUrl"])); }
-            set { this["OneDriveBusinessTokenUrl"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://api.office.com/discovery/v2.0/me/services")]
         public string OneDriveDiscoveryUrl {
             get { return ((string)(this["OneDriveDiscoveryUrl"])); }
-            set { this["OneDriveDiscoveryUrl"] = value; }
         }
 
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://graph.microsoft.com/")]
         public string OneDriveGraphUrl {
             get { return ((string)(this["OneDriveGraphUrl"])); }
-            set { this["OneDriveGraphUrl"] = value; }
         }
     }
 }
