@@ -9,7 +9,7 @@ namespace LanreviaLogHandler
     /// </summary>
     public static class LogHandler
     {
-        public static string LogFilePath
+        private static string LogFilePath
         {
             get
             {

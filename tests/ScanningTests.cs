@@ -232,7 +232,7 @@ namespace Tests
         public void TheTimedLoopFinalizesScannedPagesUntilStopped()
         {
             Feed(2);
-            var scanner = new PrinoDex.PrinoDex(false) { AutoScan = true };
+            var scanner = new PrinoDex.PrinoDex(false) { AutoScan = true, ScanEvery = 1 };
             scanner.SetCurrentSetting(Profile(1, QuickScanSettings.FILE_TIF));
             var finalized = new ManualResetEventSlim();
             scanner.FinalizeImagesCallback += (invoke, done) => finalized.Set();
@@ -241,7 +241,11 @@ namespace Tests
             Assert.Equal(2, scanner.GetCurrentImageCount());
             Assert.True(scanner.IsReadyToSave());
             scanner.StopAutoScanning();
+            for (int i = 0; i < 20 && scanner.AutoScan; i++) Thread.Sleep(100);
             Assert.False(scanner.AutoScan);
+            Feed(1);
+            Thread.Sleep(3000);
+            Assert.Equal(2, scanner.GetCurrentImageCount());
         }
 
         [Fact]
