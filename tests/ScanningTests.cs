@@ -69,6 +69,8 @@ namespace Tests
         public void TheStandInSourceIsListedOpenedAndQueried()
         {
             var scanner = new PrinoDex.PrinoDex(false);
+            string log = Path.Combine(_output, "twain.log");
+            scanner.SetLogging(true, log);
             var sources = new List<string>();
             Assert.True(scanner.GetSources(sources));
             Assert.Equal(new[] { GdPictureImaging.SourceName }, sources);
@@ -86,6 +88,7 @@ namespace Tests
             Assert.True(scanner.SearchablePDFSupported("Kodak i1130"));
             Assert.False(scanner.SearchablePDFSupported(GdPictureImaging.SourceName));
             Assert.True(scanner.Deinitialize());
+            Assert.Contains("open " + GdPictureImaging.SourceName, File.ReadAllText(log));
         }
 
         [Fact]
