@@ -15,16 +15,12 @@ namespace Accord.Vision.Detection
 
     public enum ObjectDetectorSearchMode
     {
-        Default = 0,
-        Single = 1,
-        NoOverlap = 2,
-        Average = 3
+        NoOverlap = 2
     }
 
     public enum ObjectDetectorScalingMode
     {
-        GreaterToSmaller = 0,
-        SmallerToGreater = 1
+        GreaterToSmaller = 0
     }
 
     public class HaarObjectDetector

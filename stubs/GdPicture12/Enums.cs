@@ -5,17 +5,12 @@ namespace GdPicture12
     public enum GdPictureStatus
     {
         OK = 0,
-        GenericError = 1,
-        InvalidParameter = 2,
-        FileNotFound = 10,
-        PrintingError = 20,
-        UnsupportedImageFormat = 30
+        InvalidParameter = 2
     }
 
     public enum TiffCompression
     {
-        TiffCompressionAUTO = -1,
-        TiffCompressionNONE = 1
+        TiffCompressionAUTO = -1
     }
 
     public enum PrintAlignment
@@ -34,20 +29,15 @@ namespace GdPicture12
 
     public enum FontStyle
     {
-        FontStyleRegular = 0,
-        FontStyleBold = 1,
-        FontStyleItalic = 2
+        FontStyleRegular = 0
     }
 
     public enum TwainStatus
     {
-        TWAIN_PRE_SESSION = 1,
-        TWAIN_SM_LOADED = 2,
         TWAIN_SM_OPENED = 3,
         TWAIN_SOURCE_OPEN = 4,
         TWAIN_SOURCE_ENABLED = 5,
-        TWAIN_TRANSFER_READY = 6,
-        TWAIN_TRANSFERRING = 7
+        TWAIN_TRANSFER_READY = 6
     }
 
     public enum TwainCapabilities
@@ -58,12 +48,7 @@ namespace GdPicture12
 
     public enum TwainItemTypes
     {
-        TWTY_INT8 = 0,
-        TWTY_INT16 = 1,
-        TWTY_INT32 = 2,
-        TWTY_UINT8 = 3,
         TWTY_UINT16 = 4,
-        TWTY_UINT32 = 5,
         TWTY_BOOL = 6
     }
 
