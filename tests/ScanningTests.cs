@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using GdPicture12;
 using PdfSharp.Pdf.IO;
 using PritaTra;
@@ -124,6 +125,45 @@ namespace Tests
             profile.RotateDuplex = false;
             profile.Angle = 90;
             Assert.All(ScanAndSave(profile, 2, 8).Select(Read), p => Assert.Equal(new Size(Scanned(300), Scanned(200)), p.Size));
+
+            // A JPEG page whose file gives no resolution is read at 96 dpi.
+            Pictures.Save(Pictures.Draw(800, 600, Color.White, g => { }), _feeder, "nodpi.jpg", ImageFormat.Jpeg);
+            profile.Angle = 0;
+            profile.DPI = QuickScanSettings.DPI_100;
+            using (Bitmap page = Read(ScanAndSave(profile, 1, 8).Single())) Assert.Equal(new Size(833, 625), page.Size);
+        }
+
+        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        [Fact]
+        public void APromptedSaveOpensOnTheProfilesTypeAndWritesTheTypeItsNameSays()
+        {
+            var cases = new[] { (QuickScanSettings.FILE_PDF, "PDF (multi-page)", "chosen.pdf", "%PDF"), (QuickScanSettings.FILE_JPG, "JPEG", "chosen.jpg", "\xFF\xD8"), (QuickScanSettings.FILE_TIF, "TIFF", "chosen.tiff", "II*") };
+            foreach (var (type, shown, name, magic) in cases)
+            {
+                Feed(1);
+                var scanner = Scanner(Profile(QuickScanSettings.FILE_PROMPTED, type));
+                Assert.True(scanner.Scan());
+                string opened = null;
+                var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Save As");
+                    if (dialog == null) return;
+                    timer.Stop();
+                    List<Control> controls = All(dialog).ToList();
+                    opened = controls.OfType<ComboBox>().First(c => c.Items.Count == 4).Text;
+                    controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(_output, name);
+                    controls.OfType<Button>().First(c => c.Text == "Save").PerformClick();
+                };
+                timer.Start();
+                var files = new List<string>();
+                Assert.True(scanner.PostScanImageProcessing(files, 90, 10));
+                timer.Dispose();
+                Assert.Equal(shown, opened);
+                Assert.Equal(Path.Combine(_output, name), files.Single());
+                Assert.StartsWith(magic, new string(File.ReadAllBytes(files[0]).Take(magic.Length).Select(b => (char)b).ToArray()));
+            }
         }
 
         [Fact]
@@ -143,6 +183,56 @@ namespace Tests
             Assert.True(scanner.PostScanImageProcessing(saved, 90, 10, ref ids));
             Assert.Equal("scan.pdf", Path.GetFileName(saved.Single().Replace('\\', '/')));
             using (var doc = PdfReader.Open(saved.Single().Replace('\\', '/'), PdfDocumentOpenMode.Import)) Assert.Equal(1, doc.PageCount);
+        }
+
+        /// <summary>
+        /// Scans an ID card's front (a face) and back page into one PDF, and gives the ID entry
+        /// kept under the saved file's name.
+        /// </summary>
+        private PrinoDex.ScannedDL ScanId(bool barcode, int angle = 0)
+        {
+            var profile = Profile(0, QuickScanSettings.FILE_PDF);
+            profile.PageLayout = 1;
+            profile.PerformBarcode2d = barcode;
+            profile.Barcode2dFaceDetect = true;
+            var writer = new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.PDF_417, Options = new ZXing.Common.EncodingOptions { Width = 360, Height = 120, Margin = 10 } };
+            using (Bitmap code = writer.Write("DAQ D1234567"))
+            {
+                int width = angle == 0 ? code.Width + 40 : code.Height + 40;
+                Pictures.Save(Pictures.Card(), _feeder, "1front" + Path.GetRandomFileName() + ".png", ImageFormat.Png);
+                Pictures.Save(Pictures.Draw(width, angle == 0 ? code.Height + 40 : code.Width + 40, Color.White, g =>
+                {
+                    g.TranslateTransform(angle == 0 ? 0 : width, 0);
+                    g.RotateTransform(angle);
+                    g.DrawImage(code, 20, 20, code.Width, code.Height);
+                }), _feeder, "2back" + Path.GetRandomFileName() + ".png", ImageFormat.Png);
+            }
+            var scanner = Scanner(profile);
+            Assert.True(scanner.Scan());
+            var files = new List<string>();
+            var ids = new Dictionary<string, PrinoDex.ScannedDL>();
+            Assert.True(scanner.PostScanImageProcessing(files, 90, 10, ref ids));
+            Assert.Equal(files, ids.Keys);
+            return ids[files.Single()];
+        }
+
+        [Fact]
+        public void AnIdScanKeepsTheBarcodeTheFaceAndTheFrontPageUnderTheSavedFilesName()
+        {
+            PrinoDex.ScannedDL id = ScanId(true);
+            Assert.Equal("DAQ D1234567", id.ScanIdXmlBarcodeString);
+            Assert.Equal(0, id.ScanIdRotatedAngle);
+            Assert.NotNull(id.ScanIdFaceImageByte);
+            using (Bitmap front = (Bitmap)Image.FromStream(new MemoryStream(id.ScanIdImageByte)))
+                Assert.Equal(new Size(Scanned(320), Scanned(200)), front.Size);
+
+            id = ScanId(true, 90);
+            Assert.Equal("DAQ D1234567", id.ScanIdXmlBarcodeString);
+            Assert.Contains(id.ScanIdRotatedAngle, new[] { 90, 270 });
+
+            id = ScanId(false);
+            Assert.Equal("", id.ScanIdXmlBarcodeString);
+            Assert.Null(id.ScanIdFaceImageByte);
         }
 
         [Fact]

@@ -905,7 +905,8 @@ namespace PrinoDex
 
         /// <summary>
         /// Processes every page first, then saves by one of three paths: a single image, a
-        /// rows-and-columns compilation, or per-page files versus one multi-page file. The current
+        /// rows-and-columns compilation, or per-page files versus one multi-page file. The pages'
+        /// ID information then goes into dicScannedDLInfo under the saved file's name. The current
         /// images are always cleared at the end.
         /// </summary>
         public bool PostScanImageProcessing(List<string> filenames, int compression, int maxDeskewAngle, ref Dictionary<string, ScannedDL> dicScannedDLInfo, bool bShowPrintDialog = false, bool bPrintFit = false, bool text = false)
@@ -1020,6 +1021,8 @@ namespace PrinoDex
                 if (compilation > 0)
                     Imaging.ReleaseGdPictureImage(compilation);
             }
+            if (m_oCurrentImages.Count > 0)
+                DecodeBarcode2dIDInfo(m_oCurrentImages.ConvertAll(page => page.GetImage()), m_oCurrentImages[0].GetImage(), filename, ref dicScannedDLInfo);
             ClearImages();
             return success;
         }
@@ -1031,7 +1034,7 @@ namespace PrinoDex
         /// <param name="img"></param>
         private void DecodeBarcode2dIDInfo(List<int> aryImages, //multiple images may need to be assembled to fing the barcode or face.image.
              int img,
-             string ID, //this should be the user entered ID that is the key into the dictionary. if they hit escape or don't enter one, the barcode value is the entry into the dictionary
+             string ID, //the key into the dictionary: the name of the file that PostScanImageProcessing saved
              ref Dictionary<string, ScannedDL> dicScannedDLInfo)
         {
             try
@@ -1242,9 +1245,9 @@ namespace PrinoDex
                 dlg.Filter = "PDF (multi-page)|*.pdf|JPEG|*.jpg|TIFF|*.tiff|PNG|*.png";
                 switch (m_oQuickSettings.FileExtension)
                 {
-                    case 2:
-                        dlg.FilterIndex = 1; break;
                     case 0:
+                        dlg.FilterIndex = 1; break;
+                    case 2:
                         dlg.FilterIndex = 2; break;
                     case 1:
                         dlg.FilterIndex = 3; break;
@@ -1263,7 +1266,7 @@ namespace PrinoDex
                         {
                             format = 1;
                         }
-                        else if (extension == ".png")
+                        else if (extension == ".pdf")
                         {
                             format = 4;
                         }
@@ -1871,6 +1874,17 @@ namespace PrinoDex
             string barcodeString = string.Empty;
             try
             {
+                // The 2D codes an ID carries; the reader also tries the page turned, and reports
+                // the turn at which it read the code in the ORIENTATION metadata.
+                ZXing.BarcodeReader reader = new ZXing.BarcodeReader { AutoRotate = true };
+                reader.Options.TryHarder = true;
+                reader.Options.PossibleFormats = new List<ZXing.BarcodeFormat> { ZXing.BarcodeFormat.PDF_417, ZXing.BarcodeFormat.QR_CODE, ZXing.BarcodeFormat.DATA_MATRIX, ZXing.BarcodeFormat.AZTEC };
+                ZXing.Result result = reader.Decode(original);
+                barcodeString = result == null ? NO_BARCODE : result.Text;
+                object orientation;
+                if (result != null && result.ResultMetadata != null && result.ResultMetadata.TryGetValue(ZXing.ResultMetadataType.ORIENTATION, out orientation))
+                    successfulRotationAngle = (int)orientation;
+                barcodePayload = barcodeString;
             }
             catch (Exception oe)
             {

@@ -83,9 +83,11 @@ namespace GdPicture12
             Log("acquire " + file);
             using (var page = (Bitmap)Image.FromStream(new MemoryStream(File.ReadAllBytes(file))))
             {
-                float dpi = _resolution > 0 ? _resolution : page.HorizontalResolution;
-                int w = Math.Max(1, (int)Math.Round(page.Width * dpi / page.HorizontalResolution));
-                int h = Math.Max(1, (int)Math.Round(page.Height * dpi / page.VerticalResolution));
+                // A page whose file gives no resolution is read at 96 dpi.
+                float pageX = page.HorizontalResolution > 0 ? page.HorizontalResolution : 96, pageY = page.VerticalResolution > 0 ? page.VerticalResolution : 96;
+                float dpi = _resolution > 0 ? _resolution : pageX;
+                int w = Math.Max(1, (int)Math.Round(page.Width * dpi / pageX));
+                int h = Math.Max(1, (int)Math.Round(page.Height * dpi / pageY));
                 using (var scaled = new Bitmap(w, h, PixelFormat.Format32bppArgb))
                 {
                     using (Graphics g = Graphics.FromImage(scaled))
