@@ -70,6 +70,11 @@ namespace Tests
             Assert.Equal("second", File.ReadAllText(_cloud.Stored("box", "report_repeatedFile.pdf")));
             Assert.True(File.Exists(_cloud.Stored("box", "notes.txt")));
             Assert.False(box.BoxUpload(""));
+
+            // A repeated name whose renamed retry is refused: the name grows past what a name may hold.
+            string longName = new string('n', 240) + ".pdf";
+            Assert.True(box.BoxUpload(_cloud.NewFile(longName, "first")));
+            Assert.False(box.BoxUpload(_cloud.NewFile(longName, "second")));
         }
 
         [Fact]

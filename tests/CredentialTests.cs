@@ -97,6 +97,19 @@ namespace Tests
             reloaded.ClearCredentials();
             Assert.Equal(2, settings.Count);
             Assert.Equal("", settings[ResponseCredential.GOOGLE_DRIVE_SERVICE_ACCESS_TOKEN]);
+
+            var stored = new Dictionary<string, string>
+            {
+                { ResponseCredential.GOOGLE_DRIVE_SERVICE_ACCESS_TOKEN, "access" }, { ResponseCredential.GOOGLE_DRIVE_SERVICE_REFRESH_TOKEN, "refresh" },
+                { ResponseCredential.GOOGLE_DRIVE_SERVICE_GRANT_AUTHORIZATION_TYPE, "authorization_code" }, { ResponseCredential.GOOGLE_DRIVE_SERVICE_GRANT_REFRESH_TYPE, "refresh_token" }
+            };
+            var loaded = new ResponseCredential(stored);
+            loaded.LoadCredentials();
+            Assert.Equal("authorization_code", loaded.GrantTypeAuthorization);
+            Assert.Equal("refresh_token", loaded.GrantTypeResponse);
+            Assert.True(loaded.IsServiceAuthorizationCredentialsAvailable());
+            loaded.ClearCredentials();
+            Assert.False(loaded.IsServiceAuthorizationCredentialsAvailable());
         }
     }
 

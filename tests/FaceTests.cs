@@ -39,6 +39,12 @@ namespace Tests
 
             var none = new Rectangle();
             Assert.False(_zalteTor.DetectFace(Pictures.Lines(), ref none));
+
+            // A face cut by the left edge is found only by the upside-down search.
+            var edge = new Rectangle();
+            _zalteTor.DetectFace(Pictures.Card(faceX: -5), ref edge);
+            Assert.InRange(edge.Y, 18, 23);
+            Assert.InRange(edge.Height, 145, 152);
         }
 
         [Fact]

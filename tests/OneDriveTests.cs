@@ -89,6 +89,12 @@ namespace Tests
             string token = settings[AccessKey(type)];
             Assert.True(LanreviaOneDrive.IsServiceAuthorized(type));
             Assert.NotEqual(token, settings[AccessKey(type)]);
+
+            // A refresh token the service refuses leaves no usable access.
+            bool personal = type == AccountType.Personal;
+            settings[personal ? OneDriveCredentials.ONEDRIVE_PERSONAL_REFRESH_TOKEN_KEY : OneDriveCredentials.ONEDRIVE_BUSINESS_REFRESH_TOKEN_KEY] = "rt-refused";
+            settings[personal ? OneDriveCredentials.ONEDRIVE_PERSONAL_TOKEN_EXPIRY_TIME_KEY : OneDriveCredentials.ONEDRIVE_BUSINESS_TOKEN_EXPIRY_TIME_KEY] = DateTime.Now.AddMinutes(-1).ToString();
+            Assert.False(LanreviaOneDrive.IsServiceAuthorized(type));
         }
 
         [Theory]

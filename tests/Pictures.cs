@@ -42,15 +42,15 @@ namespace Tests
         }
 
         /// <summary>
-        /// A white card with one face-coloured oval.
+        /// A white card with one face-coloured oval, its left side at faceX.
         /// </summary>
-        public static Bitmap Card(int width = 320, int height = 200)
+        public static Bitmap Card(int width = 320, int height = 200, int faceX = 40)
         {
             return Draw(width, height, Color.White, g =>
             {
                 g.FillRectangle(Brushes.Navy, 10, 10, width - 20, 20);
                 using (var skin = new SolidBrush(Color.FromArgb(224, 172, 140)))
-                    g.FillEllipse(skin, 40, 50, 70, 90);
+                    g.FillEllipse(skin, faceX, 50, 70, 90);
             });
         }
 

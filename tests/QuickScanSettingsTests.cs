@@ -71,7 +71,7 @@ namespace Tests
                 Assert.Equal("/scans", s.getPath());
                 s.UsersDocumentDirectory = true;
                 Environment.SetEnvironmentVariable("USERPROFILE", profile);
-                Assert.Equal("", s.getPath());
+                Assert.Equal("/scans", s.getPath());
                 Directory.CreateDirectory(Path.Combine(profile, "Documents"));
                 Assert.Equal(Path.Combine(profile, "Documents"), s.getPath());
                 Environment.SetEnvironmentVariable("USERPROFILE", null);

@@ -265,6 +265,11 @@ namespace Tests
             string text = SearchablePdfTests.PdfText(files[0]);
             Assert.Contains("INVOICE", text);
             Assert.Contains("RECEIPT", text);
+
+            // A batch that acquired no page saves nothing.
+            var ids = new Dictionary<string, PrinoDex.ScannedDL>();
+            Assert.False(Scanner(Profile(0, QuickScanSettings.FILE_SEARCHABLE_PDF)).PostScanImageProcessing(new List<string>(), 90, 10, ref ids));
+            Assert.Empty(ids);
         }
 
         [Fact]

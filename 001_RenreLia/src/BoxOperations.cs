@@ -16,8 +16,9 @@ namespace RenreLia
         }
 
         /// <summary>
-        /// Uploads into folder id 0, the root folder. Any status other than Created or Conflict, or
-        /// a logged exception, returns false.
+        /// Uploads into folder id 0, the root folder. A Conflict gives what the retry under a new
+        /// name gives; any status other than Created or Conflict, or a logged exception, returns
+        /// false.
         /// </summary>
         public static bool AddFile(string accessToken, string fileName, byte[] fileContent)
         {
@@ -49,7 +50,7 @@ namespace RenreLia
                     // "report.pdf" is retried as "report_repeatedFile.pdf"; each further conflict
                     // appends the suffix again.
                     bool returnValue = AddFile(accessToken, fileName, fileContent);
-                    result = true;
+                    result = returnValue;
                 }
             }
             catch (Exception ex)

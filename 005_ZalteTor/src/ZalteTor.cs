@@ -339,9 +339,9 @@ namespace ZalteTor
                 GdPictureStatus stat = Imaging.AddBorderBottom( img, newHeight, System.Drawing.Color.White );
 
                 height = Imaging.GetHeight( img );
-                // y is placed 2 pixels above the top of the new strip, measured from the new total
+                // y is placed 2 pixels below the top of the new strip, measured from the new total
                 // height.
-                int y = height - ( newHeight + 2 );
+                int y = height - newHeight + 2;
 
                 int x = ( int )( ( (double)width - (double)textWidth ) / 2 );
                 if( x < 0 ) x = 0;
@@ -444,7 +444,10 @@ namespace ZalteTor
                     return newBmp;
                 }
                 else
+                {
+                    stat = Imaging.ReleaseGdPictureImage( img );
                     return null;
+                }
             }
             else
                 return null;
@@ -733,7 +736,7 @@ namespace ZalteTor
                 {
                     rectFace.X = srcImage.Width - (int)( ( rectFacePlusCard.X + rectFacePlusCard.Width ) * zoomFactor + 0.5 );
                     rectFace.Y = srcImage.Height - (int)( ( rectFacePlusCard.Y + rectFacePlusCard.Height ) * zoomFactor + 0.5 );
-                    rectFace.Y = rectFace.Y - (rectFace.Width = (int)( rectFacePlusCard.Width * zoomFactor + 0.5 ) );
+                    rectFace.Width = (int)( rectFacePlusCard.Width * zoomFactor + 0.5 );
                     rectFace.Height = (int)( rectFacePlusCard.Height * zoomFactor + 0.5 );
                 }
                 else
@@ -847,13 +850,13 @@ namespace ZalteTor
 
             var stat = Imaging.GetPixelArrayByte( img, ref arrbytPixels, xImageRect, yImageRect, sizeOfImageRect, sizeOfImageRect );
 
-            int acumColours = 0;
+            long acumColours = 0;
             for( int i = 0; i < totalPixels; i++ )
                 acumColours += arrbytPixels[ i ];
 
             arrbytPixels = null;
 
-            int value = acumColours / totalPixels;
+            int value = (int)( acumColours / totalPixels );
 
             return value;
         }

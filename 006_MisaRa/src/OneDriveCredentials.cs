@@ -233,8 +233,8 @@ namespace MisaRa
         #region CheckForNewAccessTokenForPersonal
         /// <summary>
         /// Trades the stored refresh token for a new access and refresh token pair and saves both.
-        /// A network error, a missing field in the reply or a non-numeric expires_in throws, is
-        /// logged, and returns false.
+        /// A refused request returns false. A network error, a missing field in the reply or a
+        /// non-numeric expires_in throws, is logged, and returns false.
         /// </summary>
         private bool CheckForNewAccessTokenForPersonal(string refreshToken)
         {
@@ -268,6 +268,8 @@ namespace MisaRa
                         var listItems = SaveOneDrivePersonalCredentails(accessToken, expiryDuration, refreshToken1);
                         GraphClientManager.InitializeClient(PersonalAccessToken);
                     }
+                    else
+                        return false;
                   
                 }
 
@@ -317,6 +319,8 @@ namespace MisaRa
                         var listItems = SaveOneDriveBusinessCredentails(accessToken, expiryDuration, refreshToken1, BusinessServiceResourceId,BusinessServiceEndpointUri);
                         GraphClientManager.InitializeClient(BusinessAccessToken);
                     }
+                    else
+                        return false;
                 }
 
                 return true;
@@ -376,8 +380,8 @@ namespace MisaRa
         #region GetAccessTokenForBusiness
         /// <summary>
         /// Runs discovery first, because the business token request needs the resource id that
-        /// discovery finds. Returns an empty dictionary when discovery or the token request does
-        /// not succeed.
+        /// discovery finds, and redeems the refresh token that the discovery token came with.
+        /// Returns an empty dictionary when discovery or the token request does not succeed.
         /// </summary>
         public Dictionary<string, string> GetAccessTokenForBusiness(string code)
         {
@@ -393,8 +397,8 @@ namespace MisaRa
                         new KeyValuePair<string, string>(_paramClient_Id, ClientId),
                         new KeyValuePair<string, string>(_paramRedirect_URI, _redirectLanreviaWebsite),
                         new KeyValuePair<string, string>(_paramClient_Secret, ClientSecret),
-                        new KeyValuePair<string, string>(_paramCode, code),
-                        new KeyValuePair<string, string>(_paramGrant_Type, _typeAuthCode),
+                        new KeyValuePair<string, string>(_paramRefresh_Token, BusinessRefreshToken),
+                        new KeyValuePair<string, string>(_paramGrant_Type, _paramRefresh_Token),
                         new KeyValuePair<string,string>(_paramResource,BusinessServiceResourceId)
                     });
                         var result = httpClient.PostAsync(_serverUrlForBusiness, formContent).Result;
@@ -436,7 +440,7 @@ namespace MisaRa
                 {
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer "+accessToken);
 
-                    var requestUri = _serviceUrlForBusiness + Uri.EscapeDataString(_paramatersEscaped);
+                    var requestUri = _serviceUrlForBusiness + _paramatersEscaped;
 
                     var response = httpClient.GetAsync(requestUri).Result;
 
@@ -449,9 +453,12 @@ namespace MisaRa
                         BusinessServiceEndpointUri = DiscoveryData.serviceResourceId + "/_api/v2.0";
                         BusinessServiceResourceId = DiscoveryData.serviceResourceId;
                     }
+                    else
+                        return false;
                 }
 
-                // Success is judged by whether an endpoint is set after the request.
+                // A refused request fails; otherwise success is judged by whether an endpoint is
+                // set after the request.
                 return !string.IsNullOrWhiteSpace(BusinessServiceEndpointUri);
             }
             catch
@@ -466,8 +473,9 @@ namespace MisaRa
 
         /// <summary>
         /// Gets an access token scoped to the discovery service itself, which is needed before the
-        /// file service can be looked up. Returns an empty string on a non-OK status or any
-        /// exception.
+        /// file service can be looked up. Its refresh token is kept in BusinessRefreshToken for the
+        /// business token request, since the code is redeemed only once. Returns an empty string
+        /// on a non-OK status or any exception.
         /// </summary>
         public string GetDiscoveryAccessToken(string code)
         {
@@ -491,6 +499,7 @@ namespace MisaRa
                     {
                         var tokens = JsonConvert.DeserializeObject<Dictionary<string, string>>(result.Content.ReadAsStringAsync().Result);
                         accessToken = tokens[_paramAccess_Token];
+                        BusinessRefreshToken = tokens[_paramRefresh_Token];
                     }
 
                     return accessToken;

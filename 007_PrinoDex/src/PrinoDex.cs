@@ -435,6 +435,7 @@ namespace PrinoDex
                     break;
             }
             bool setPaperSize = SetPaperSize(setting);
+            CheckForSpecialHandlingNeeds(setPaperSize, SCANNER_ERR_PAPER_SIZE);
             ok = Imaging.TwainEnableDuplex(setting.Duplex);
             if (!ok)
                 CheckForSpecialHandlingNeeds(ok, SCANNER_ERR_DUPLEX);
@@ -1002,7 +1003,7 @@ namespace PrinoDex
                         {
                             success = m_ImageProcessing.SaveNuanceSearchablePDF(m_oCurrentImages, filename);
                         }
-                        int img = m_oCurrentImages[0].GetImage();
+                        int img = m_oCurrentImages.Count > 0 ? m_oCurrentImages[0].GetImage() : 0;
 
                         if (text) fn = filename;
                         if (m_oQuickSettings.AutoPrint)
@@ -1014,7 +1015,7 @@ namespace PrinoDex
                                 m_oCurrentImages[i].ClearImage();
                             }
                         }
-                        m_oCurrentImages[0].ClearImage();
+                        if (m_oCurrentImages.Count > 0) m_oCurrentImages[0].ClearImage();
                     }
                 }
                 // The compiled image exists only when AssembleImages produced one.
@@ -1323,7 +1324,11 @@ namespace PrinoDex
             bool success = Imaging.TwainOpenSource(m_iDisplayContext, source);
             if (!success) return false;
 
-            if (!Imaging.TwainIsDeviceOnline()) return false;
+            if (!Imaging.TwainIsDeviceOnline())
+            {
+                Imaging.TwainCloseSource();
+                return false;
+            }
             
             m_sCurrentSource = source;
 
@@ -1858,8 +1863,8 @@ namespace PrinoDex
                     {
                         int i = (y * result.Width + x);
                         int k = 4 * i;
-                        int r = CalcGreyscaleIndex(Color.FromArgb(pixelsOriginal[k], pixelsOriginal[k + 1], pixelsOriginal[k + 2], pixelsOriginal[k + 3]));
-                        pixelsResult[i] = (byte)r;
+                        int r = CalcGreyscaleIndex(Color.FromArgb(pixelsOriginal[k + 3], pixelsOriginal[k + 2], pixelsOriginal[k + 1], pixelsOriginal[k]));
+                        pixelsResult[y * dataResult.Stride + x] = (byte)r;
 
                     }
                 }

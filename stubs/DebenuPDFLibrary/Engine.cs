@@ -147,18 +147,31 @@ namespace DebenuPDFLibraryDLL1011
             return 1;
         }
 
+        /// <summary>
+        /// Until a file loads, the library holds its own document of one blank page.
+        /// </summary>
         public static int PageCount(int id)
         {
             string file = Get(id).Loaded;
-            if (file == null) return 0;
+            if (file == null) return 1;
             using (PdfDocument doc = PdfReader.Open(file, PdfDocumentOpenMode.Import)) return doc.PageCount;
         }
 
         /// <summary>
-        /// The page rendered by pdftoppm at the resolution given, as PNG bytes.
+        /// The page rendered by pdftoppm at the resolution given, as PNG bytes; the blank page of the
+        /// library's own document, white, while no file is loaded.
         /// </summary>
         public static byte[] RenderPageToString(int id, double dpi, int page, int options)
         {
+            Instance library = Get(id);
+            if (library.Loaded == null)
+                using (var blank = new Bitmap((int)(library.PageWidth / 72 * dpi), (int)(library.PageHeight / 72 * dpi)))
+                using (var png = new MemoryStream())
+                {
+                    using (Graphics g = Graphics.FromImage(blank)) g.Clear(Color.White);
+                    blank.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                    return png.ToArray();
+                }
             string output = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var info = new ProcessStartInfo("pdftoppm", string.Format("-r {0} -f {1} -l {1} -png -singlefile \"{2}\" \"{3}\"", dpi, page, Get(id).Loaded, output)) { UseShellExecute = false };
             using (Process process = Process.Start(info)) process.WaitForExit();

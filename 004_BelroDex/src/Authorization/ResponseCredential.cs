@@ -121,12 +121,12 @@ namespace BelroDex.Authorization
 
                 if (_dicSettings.ContainsKey(GOOGLE_DRIVE_SERVICE_GRANT_AUTHORIZATION_TYPE))
                 {
-                    GrantTypeResponse = _dicSettings[GOOGLE_DRIVE_SERVICE_GRANT_AUTHORIZATION_TYPE];
+                    GrantTypeAuthorization = _dicSettings[GOOGLE_DRIVE_SERVICE_GRANT_AUTHORIZATION_TYPE];
                 }
 
                 if (_dicSettings.ContainsKey(GOOGLE_DRIVE_SERVICE_GRANT_REFRESH_TYPE))
                 {
-                    GrantTypeAuthorization = _dicSettings[GOOGLE_DRIVE_SERVICE_GRANT_REFRESH_TYPE];
+                    GrantTypeResponse = _dicSettings[GOOGLE_DRIVE_SERVICE_GRANT_REFRESH_TYPE];
                 }
 
                 if (_dicSettings.ContainsKey(GOOGLE_DRIVE_SERVICE_ACCESS_TOKEN_ISSUED))
@@ -196,8 +196,8 @@ namespace BelroDex.Authorization
         }
 
         /// <summary>
-        /// Blanks the stored values but keeps the keys, so a later save or refresh still finds
-        /// them.
+        /// Blanks the stored values, and the properties of each key present, but keeps the keys, so
+        /// a later save or refresh still finds them.
         /// </summary>
         public Dictionary<string, string> ClearCredentials()
         {
@@ -206,16 +206,20 @@ namespace BelroDex.Authorization
                 if (_dicSettings.ContainsKey(GOOGLE_DRIVE_SERVICE_ACCESS_TOKEN))
                 {
                     _dicSettings[GOOGLE_DRIVE_SERVICE_ACCESS_TOKEN] = string.Empty;
+                    AccessToken = string.Empty;
                 }
 
                 if (_dicSettings.ContainsKey(GOOGLE_DRIVE_SERVICE_REFRESH_TOKEN))
                 {
                     _dicSettings[GOOGLE_DRIVE_SERVICE_REFRESH_TOKEN] = string.Empty;
+                    RefreshToken = string.Empty;
                 }
 
                 if (_dicSettings.ContainsKey(GOOGLE_DRIVE_SERVICE_ACCESS_TOKEN_ISSUED))
                 {
                     _dicSettings[GOOGLE_DRIVE_SERVICE_ACCESS_TOKEN_ISSUED] = string.Empty;
+                    _tokenExpiration = string.Empty;
+                    AccessTokenExpiration = default(DateTime);
                 }
 
             }

@@ -24,6 +24,7 @@ namespace BelroDex.AuthorizationUI
                 Application.DoEvents();
                 state = _webbrowser1.ReadyState;
             } while (state != WebBrowserReadyState.Complete);
+            Application.UseWaitCursor = false;
 
         }
 
@@ -70,9 +71,13 @@ namespace BelroDex.AuthorizationUI
                         // retrieve code from page text
                         string text = browser.DocumentText;
                         int ixStart = text.IndexOf("The authorization workflow is completed");
-                        ixStart = text.IndexOf(code, ixStart);
-                        int ixEnd = text.IndexOf("</H1>",ixStart);
-                        code = text.Substring(ixStart, ixEnd - ixStart);
+                        if (ixStart > -1)
+                        {
+                            ixStart = text.IndexOf(code, ixStart);
+                            int ixEnd = text.IndexOf("</H1>",ixStart);
+                            if (ixEnd > -1)
+                                code = text.Substring(ixStart, ixEnd - ixStart);
+                        }
                     }
                     AuthorizationCode = code;
                     Close();

@@ -106,6 +106,7 @@ namespace PritaTra
                     bmpOutputImage.Save(ms, ImageFormat.Jpeg);
                     ImageByte = ms.ToArray();
                 }
+                bmpOutputImage.Dispose();
             }
             return ImageByte;
         }
@@ -134,8 +135,10 @@ namespace PritaTra
                 if (objLibrary.LibraryLoaded())
                 {
                     int iResult = objLibrary.UnlockKey(PdfTask.DebenuPDFLibraryUnlockKey);
-                    // The password is empty, so a password-protected PDF will not load.
+                    // The password is empty, so a password-protected PDF will not load, and a file
+                    // that does not load gives null.
                     int iErrorCode = objLibrary.LoadFromFile(strFileName, string.Empty);
+                    if (iErrorCode != 1) return null;
                     int iPageCount = objLibrary.PageCount();
                     // Page numbers are 1-based and run up to PageCount inclusive. A zero page
                     // count leaves the list empty.
@@ -150,6 +153,8 @@ namespace PritaTra
                     }
                     // The 300 here is passed on as the output DPI, not as a quality level.
                     bmpImage = GetLanreviaScanningImage(lstBitmap, 300);
+                    foreach (Bitmap page in lstBitmap)
+                        page.Dispose();
                 }
 
                 return bmpImage;
@@ -165,13 +170,13 @@ namespace PritaTra
         /// </summary>
         private static Bitmap GetLanreviaScanningImage(List<Bitmap> lstBitmap, float imageQuality)
         {
+            Bitmap outputFileImage = null;
+            Graphics imageGraph = null;
             try
             {
                 List<int> imageWidth = new List<int>();
                 int displayPageCounter = 0;
                 int imageHeight = 0;
-                Bitmap outputFileImage = null;
-                Graphics imageGraph;
 
                 foreach (Image image in lstBitmap)
                 {
@@ -214,6 +219,8 @@ namespace PritaTra
             }
             catch (Exception)
             {
+                imageGraph?.Dispose();
+                outputFileImage?.Dispose();
                 return null;
             }
         }

@@ -1442,7 +1442,7 @@ namespace PritaTra
     /// </summary>
     private string getDocumentDirectory()
     {
-      // String.Empty is the result when the folder cannot be found and no exception occurs.
+      // The result is the Documents folder when it exists, else the configured Path.
       string retVal = String.Empty;
 
       try
@@ -1451,13 +1451,14 @@ namespace PritaTra
         // null. That exception is caught below, so a missing profile variable falls back to the
         // configured Path.
         string windowsUserDirectory = System.IO.Path.Combine(Environment.GetEnvironmentVariable("USERPROFILE"), "Documents");
-        // If the profile exists but has no Documents folder, retVal stays String.Empty. In that
-        // case the caller gets an empty string, not the configured Path.
+        // If the profile exists but has no Documents folder, the caller gets the configured Path.
         if ( (String.IsNullOrEmpty(windowsUserDirectory) == false) && 
              (Directory.Exists(windowsUserDirectory)) )
         {
           retVal = windowsUserDirectory;
         }
+        else
+          retVal = Path;
       }
       catch (Exception)
       {
