@@ -30,13 +30,13 @@ namespace MisaRa
         private const string _serviceResourceGraph = "https://graph.microsoft.com/";
         internal const string _serviceResourceCapability = "https://api.office.com/discovery/";
         private static string _serviceUrlForBusiness => Properties.Settings.Default.OneDriveDiscoveryUrl;
-        private const string _queryParamerters = "?$filter=capability eq 'MyFiles' and serviceApiVersion eq 'v2.0'";
-        private const string _queryParameters1 = "&$select=serviceResourceId,capability,serviceApiVersion,serviceEndpointUri";
+        private const string _queryFilter = "?$filter=capability eq 'MyFiles' and serviceApiVersion eq 'v2.0'";
+        private const string _querySelect = "&$select=serviceResourceId,capability,serviceApiVersion,serviceEndpointUri";
         /// <summary>
         /// Same text as the two query constants above joined together. This is the one the
         /// discovery request uses.
         /// </summary>
-        private const string _paramatersEscaped = "?$filter=capability eq 'MyFiles' and serviceApiVersion eq 'v2.0'&$select=serviceResourceId,capability,serviceApiVersion,serviceEndpointUri";
+        private const string _queryParameters = "?$filter=capability eq 'MyFiles' and serviceApiVersion eq 'v2.0'&$select=serviceResourceId,capability,serviceApiVersion,serviceEndpointUri";
         /// <summary>
         /// Personal accounts use the v2.0 token endpoint, which takes no "resource" parameter. None
         /// of the personal requests below send one.
@@ -145,7 +145,7 @@ namespace MisaRa
                 if (_dicSettings.ContainsKey(ONEDRIVE_PERSONAL_TOKEN_EXPIRY_TIME_KEY))
                 {
                     DateTime dateTime;
-                    bool test = DateTime.TryParse(_dicSettings[ONEDRIVE_PERSONAL_TOKEN_EXPIRY_TIME_KEY], out dateTime);
+                    DateTime.TryParse(_dicSettings[ONEDRIVE_PERSONAL_TOKEN_EXPIRY_TIME_KEY], out dateTime);
                     PersonalAccessTokenExpiryTime = dateTime;
                 }
 
@@ -159,9 +159,9 @@ namespace MisaRa
                     BusinessServiceEndpointUri = _dicSettings[ONEDRIVE_BUSINESS_SERVICE_ENDPOINT_URI_KEY];
                 if (_dicSettings.ContainsKey(ONEDRIVE_BUSINESS_TOKEN_EXPIRY_TIME_KEY))
                 {
-                    DateTime dateTime1;
-                    DateTime.TryParse(_dicSettings[ONEDRIVE_BUSINESS_TOKEN_EXPIRY_TIME_KEY], out dateTime1);
-                    BusinessAccessTokenExpiryTime = dateTime1;
+                    DateTime dateTime;
+                    DateTime.TryParse(_dicSettings[ONEDRIVE_BUSINESS_TOKEN_EXPIRY_TIME_KEY], out dateTime);
+                    BusinessAccessTokenExpiryTime = dateTime;
                 }
                
             }
@@ -258,14 +258,14 @@ namespace MisaRa
                     {
                         tokens = JsonConvert.DeserializeObject<Dictionary<string, string>>(result.Content.ReadAsStringAsync().Result);
                         string accessToken = tokens[_paramAccess_Token];
-                        string refreshToken1 = tokens[_paramRefresh_Token];
-                        DateTime expiryDuration;
+                        string newRefreshToken = tokens[_paramRefresh_Token];
+                        DateTime expiryTime;
                         // expires_in is a count of seconds from now. Example: "3600" gives an
                         // expiry one hour after this line runs.
-                        expiryDuration = DateTime.Now.AddSeconds(Convert.ToInt32(tokens["expires_in"]));
+                        expiryTime = DateTime.Now.AddSeconds(Convert.ToInt32(tokens["expires_in"]));
                         // The service returns a new refresh token each time. Saving it replaces
                         // the one just used.
-                        var listItems = SaveOneDrivePersonalCredentails(accessToken, expiryDuration, refreshToken1);
+                        SaveOneDrivePersonalCredentails(accessToken, expiryTime, newRefreshToken);
                         GraphClientManager.InitializeClient(PersonalAccessToken);
                     }
                     else
@@ -311,12 +311,12 @@ namespace MisaRa
                     {
                         tokens = JsonConvert.DeserializeObject<Dictionary<string, string>>(result.Content.ReadAsStringAsync().Result);
                         string accessToken = tokens[_paramAccess_Token];
-                        string refreshToken1 = tokens[_paramRefresh_Token];
-                        DateTime expiryDuration;
-                        expiryDuration = DateTime.Now.AddSeconds(Convert.ToInt32(tokens["expires_in"]));
+                        string newRefreshToken = tokens[_paramRefresh_Token];
+                        DateTime expiryTime;
+                        expiryTime = DateTime.Now.AddSeconds(Convert.ToInt32(tokens["expires_in"]));
                         // Passes the current resource id and endpoint through unchanged, so the
                         // save keeps them next to the new tokens.
-                        var listItems = SaveOneDriveBusinessCredentails(accessToken, expiryDuration, refreshToken1, BusinessServiceResourceId,BusinessServiceEndpointUri);
+                        SaveOneDriveBusinessCredentails(accessToken, expiryTime, newRefreshToken, BusinessServiceResourceId,BusinessServiceEndpointUri);
                         GraphClientManager.InitializeClient(BusinessAccessToken);
                     }
                     else
@@ -440,7 +440,7 @@ namespace MisaRa
                 {
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer "+accessToken);
 
-                    var requestUri = _serviceUrlForBusiness + _paramatersEscaped;
+                    var requestUri = _serviceUrlForBusiness + _queryParameters;
 
                     var response = httpClient.GetAsync(requestUri).Result;
 

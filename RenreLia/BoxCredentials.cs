@@ -166,7 +166,6 @@ namespace RenreLia
                     }
                     if (_clientDictSettings.ContainsKey(BOX_SERVICE_TOKEN_ISSUED))
                     {
-                        issued = string.Empty;
                         // The issued argument is replaced by local time plus five minutes, e.g.
                         // saved at 10:00 it stores 10:05, which becomes AccessTokenExpiration.
                         issued = DateTime.Now.AddMinutes(5).ToString();

@@ -31,26 +31,24 @@ namespace RenreLia
                 request.AddHeader("Authorization", "Bearer " + accessToken);
                 request.AddFile(fileName, fileContent, fileName);
                 // Above 25,000,000 bytes both timeouts become 150000 ms (150 s).
-                if (fileContent.Length > (25000000))
+                if (fileContent.Length > 25000000)
                 {
                     client.Timeout = 150000;
                     request.Timeout = 150000;
                 }
                 var response = client.Execute(request);
-                
-                // Compares HttpStatusCode names: Created is 201, Conflict is 409.
-                if (response.StatusCode.ToString() == "Created")
+
+                if (response.StatusCode == HttpStatusCode.Created)
                 {
                     result = true;
                 }
-                else if (response.StatusCode.ToString() == "Conflict")
+                else if (response.StatusCode == HttpStatusCode.Conflict)
                 {
                     // file name exists
                     fileName = Path.GetFileNameWithoutExtension(fileName) + "_repeatedFile" + Path.GetExtension(fileName);
                     // "report.pdf" is retried as "report_repeatedFile.pdf"; each further conflict
                     // appends the suffix again.
-                    bool returnValue = AddFile(accessToken, fileName, fileContent);
-                    result = returnValue;
+                    result = AddFile(accessToken, fileName, fileContent);
                 }
             }
             catch (Exception ex)

@@ -26,9 +26,9 @@ namespace BelroDex.Authorization
 
         #region Private Members
 
-        private string _googleAuthenticationUrl;
+        private string _serviceAuthEndPoint;
 
-        private string _googleAuthenticationToken; 
+        private string _serviceTokenEndPoint; 
 
         private string _clientId;
 
@@ -85,13 +85,13 @@ namespace BelroDex.Authorization
             {
                 // Scopes are stored as one value separated by '|' and turned into a
                 // space-separated list, so "a|b" becomes "a b". Duplicates are kept.
-                var lstApiScopes = dicGdApiSettings[GOOGLE_DRIVE_SERVICE_APPLICATION_API_SCOPE].ToString().Split('|');
+                var apiScopes = dicGdApiSettings[GOOGLE_DRIVE_SERVICE_APPLICATION_API_SCOPE].Split('|');
 
                 _driveApiScopeCollection = new List<string>();
 
-                foreach (var lstApiScope in lstApiScopes)
+                foreach (var apiScope in apiScopes)
                 {                    
-                    _driveApiScopeCollection.Add(lstApiScope);
+                    _driveApiScopeCollection.Add(apiScope);
                 }
 
                 if (_driveApiScopeCollection != null)
@@ -108,14 +108,14 @@ namespace BelroDex.Authorization
 
         public string ServiceAuthEndPoint
         {
-           get { return _googleAuthenticationUrl; }
-           private set { _googleAuthenticationUrl = value; }
+           get { return _serviceAuthEndPoint; }
+           private set { _serviceAuthEndPoint = value; }
         }
     
         public string ServiceTokenEndPoint
         {
-            get { return _googleAuthenticationToken; }
-            private set { _googleAuthenticationToken = value; }
+            get { return _serviceTokenEndPoint; }
+            private set { _serviceTokenEndPoint = value; }
         }
 
         public string ClinetId

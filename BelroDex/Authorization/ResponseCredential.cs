@@ -25,7 +25,7 @@ namespace BelroDex.Authorization
 
         private string _refreshToken;
 
-        private string _grantTypeResponsoe;
+        private string _grantTypeResponse;
 
         private string _grantTypeAuthorization;
 
@@ -69,8 +69,8 @@ namespace BelroDex.Authorization
 
         public string GrantTypeResponse
         {
-            get { return _grantTypeResponsoe; }
-            private set { _grantTypeResponsoe = value; }
+            get { return _grantTypeResponse; }
+            private set { _grantTypeResponse = value; }
         }
 
         public string GrantTypeAuthorization
@@ -283,9 +283,9 @@ namespace BelroDex.Authorization
                     {
                         tempExpiration = DateTime.Parse(expiration);
                     }
-                    catch (FormatException iae)
+                    catch (FormatException fe)
                     {
-                        LogHandler.LogError(iae);
+                        LogHandler.LogError(fe);
                     }
                     catch (ArgumentNullException ane)
                     {
@@ -293,7 +293,7 @@ namespace BelroDex.Authorization
                     }
                 }
 
-                _expiration = tempExpiration.HasValue ? tempExpiration.GetValueOrDefault() : tempExpiration.GetValueOrDefault();
+                _expiration = tempExpiration.GetValueOrDefault();
             }
             catch (Exception ex)
             {

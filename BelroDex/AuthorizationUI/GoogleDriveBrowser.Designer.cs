@@ -9,7 +9,7 @@ namespace BelroDex.AuthorizationUI
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        private WebBrowser _webbrowser1;
+        private WebBrowser _webBrowser;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -30,20 +30,20 @@ namespace BelroDex.AuthorizationUI
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.
         /// </summary>
-        private void InitializeComponent_Local()
+        private void InitializeComponent()
         {
-            this._webbrowser1 = new System.Windows.Forms.WebBrowser();
+            this._webBrowser = new System.Windows.Forms.WebBrowser();
             this.SuspendLayout();
             // 
-            // _webbrowser1
+            // _webBrowser
             // 
-            this._webbrowser1.Dock = System.Windows.Forms.DockStyle.Fill;
-            this._webbrowser1.Location = new System.Drawing.Point(0, 0);
-            this._webbrowser1.MinimumSize = new System.Drawing.Size(20, 20);
-            this._webbrowser1.Name = "_webbrowser1";
-            this._webbrowser1.Size = new System.Drawing.Size(800, 500);
-            this._webbrowser1.TabIndex = 0;
-            this._webbrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler( documentCompleted_detectUrl);
+            this._webBrowser.Dock = System.Windows.Forms.DockStyle.Fill;
+            this._webBrowser.Location = new System.Drawing.Point(0, 0);
+            this._webBrowser.MinimumSize = new System.Drawing.Size(20, 20);
+            this._webBrowser.Name = "_webBrowser";
+            this._webBrowser.Size = new System.Drawing.Size(800, 500);
+            this._webBrowser.TabIndex = 0;
+            this._webBrowser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler( documentCompleted_detectUrl);
             
             // 
             // GoogleDriveBrowser
@@ -51,7 +51,7 @@ namespace BelroDex.AuthorizationUI
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(800, 500);
-            this.Controls.Add(this._webbrowser1);
+            this.Controls.Add(this._webBrowser);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.MaximizeBox = false;
             this.MaximumSize = new System.Drawing.Size(800, 500);

@@ -14,15 +14,15 @@ namespace BelroDex.AuthorizationUI
         public GoogleDriveBrowser(Uri postUrl)
         {
             NavigateURL = postUrl;
-            InitializeComponent_Local();
-            _webbrowser1.Url = NavigateURL;
+            InitializeComponent();
+            _webBrowser.Url = NavigateURL;
 
             WebBrowserReadyState state ;
             do
             {
                 Application.UseWaitCursor = true;
                 Application.DoEvents();
-                state = _webbrowser1.ReadyState;
+                state = _webBrowser.ReadyState;
             } while (state != WebBrowserReadyState.Complete);
             Application.UseWaitCursor = false;
 
@@ -60,11 +60,11 @@ namespace BelroDex.AuthorizationUI
 
                 if (title.IndexOf("success") > -1)
                 {
-                    _webbrowser1.Visible = false;
+                    _webBrowser.Visible = false;
 
                     // The prefix is stripped with case-sensitive matching, so a title "Success
                     // code=abc" gives "abc".
-                    string code = _webbrowser1.DocumentTitle.Replace("Success code=", "");
+                    string code = _webBrowser.DocumentTitle.Replace("Success code=", "");
                     
                     if (string.IsNullOrEmpty(code))
                     {

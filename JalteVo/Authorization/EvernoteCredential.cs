@@ -84,11 +84,8 @@ namespace JalteVo.Authorization
         {
             // Either value alone counts as signed in, so a stored notebook URL with a blank access
             // token still reports true.
-            bool boolResult = 
-                    !string.IsNullOrEmpty(this.AccessToken)
-                 || !string.IsNullOrEmpty(this.NotebookUrl);
-
-            return boolResult;
+            return !string.IsNullOrEmpty(this.AccessToken)
+                || !string.IsNullOrEmpty(this.NotebookUrl);
         }
 
         private void fillTokensFromConfigSettings()

@@ -24,9 +24,7 @@ namespace LanvaNia.Box
 
         public static string GetCurrentUserName()
         {
-            var emailAddress = CloudManagementUtility.GetValue(CloudManagementUtility.PropName.BoxEmailAddress);
-
-            return emailAddress;
+            return CloudManagementUtility.GetValue(CloudManagementUtility.PropName.BoxEmailAddress);
         }
 
         /// <summary>
@@ -76,7 +74,7 @@ namespace LanvaNia.Box
         /// </summary>
         public static void BoxRevokeAccess()
         {
-            var dict = RenreLia.BoxAuthorization.RevokeServiceAccess(DictBoxClientSettings);
+            RenreLia.BoxAuthorization.RevokeServiceAccess(DictBoxClientSettings);
             CloudManagementUtility.ResetValue(CloudManagementUtility.PropName.BoxEmailAddress, string.Empty);
         }       
 

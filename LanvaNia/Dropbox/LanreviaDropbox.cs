@@ -39,9 +39,7 @@ namespace LanvaNia.Dropbox
 
         public static string GetCurrentUserName()
         {
-            var emailAddress = CloudManagementUtility.GetValue(CloudManagementUtility.PropName.DropboxEmailAddress);
-
-            return emailAddress;
+            return CloudManagementUtility.GetValue(CloudManagementUtility.PropName.DropboxEmailAddress);
         }
 
         /// <summary>
@@ -88,7 +86,7 @@ namespace LanvaNia.Dropbox
         /// </summary>
         public static void DropboxRevokeAccess()
         {
-            var dict = LanreviaDropboxService.DropboxAuthorization.RevokeServiceAccess(DicSettings);
+            LanreviaDropboxService.DropboxAuthorization.RevokeServiceAccess(DicSettings);
             CloudManagementUtility.ResetValue(CloudManagementUtility.PropName.DropboxEmailAddress, string.Empty);
         }
 

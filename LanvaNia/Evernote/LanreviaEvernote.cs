@@ -24,23 +24,21 @@ namespace LanvaNia.Evernote
 
         public static string GetCurrentUserName()
         {
-            var emailAddress = CloudManagementUtility.GetValue(CloudManagementUtility.PropName.EvernoteEmailAddress);
-
-            return emailAddress;
+            return CloudManagementUtility.GetValue(CloudManagementUtility.PropName.EvernoteEmailAddress);
         }
 
         /// <summary>
         /// Both the token and the verifier must be non-empty; otherwise nothing changes.
         /// </summary>
-        public void ServiceAccessTokens(string oauthToken, string outhVerifier)
+        public void ServiceAccessTokens(string oauthToken, string oauthVerifier)
         {
             if (!string.IsNullOrEmpty(oauthToken))
             {
-                if (!string.IsNullOrEmpty(outhVerifier))
+                if (!string.IsNullOrEmpty(oauthVerifier))
                 {
                     string emailAddress = string.Empty;
 
-                    DicSettings = JalteVo.EvernoteAuthorization.ServiceAccessTokens(DicSettings, out emailAddress, oauthToken, outhVerifier);
+                    DicSettings = JalteVo.EvernoteAuthorization.ServiceAccessTokens(DicSettings, out emailAddress, oauthToken, oauthVerifier);
 
                     // An empty email keeps the previously stored address.
                     if (!string.IsNullOrEmpty(emailAddress))
@@ -80,7 +78,7 @@ namespace LanvaNia.Evernote
         {
             try
             {
-                var dict = JalteVo.EvernoteAuthorization.RevokeServiceAccess(DicSettings);
+                JalteVo.EvernoteAuthorization.RevokeServiceAccess(DicSettings);
                 CloudManagementUtility.ResetValue(CloudManagementUtility.PropName.EvernoteEmailAddress, string.Empty);
             }
             catch (Exception ex)

@@ -81,8 +81,7 @@ namespace LanvaNia.GoogleDrive
 
         public static string GetCurrentUserName()
         {
-            var emailAddress = CloudManagementUtility.GetValue(CloudManagementUtility.PropName.GoogleEmailAddress);
-            return emailAddress;
+            return CloudManagementUtility.GetValue(CloudManagementUtility.PropName.GoogleEmailAddress);
         }
 
         public static void GoogleDriveRevokeUserAccess()

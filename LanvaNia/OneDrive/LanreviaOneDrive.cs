@@ -74,20 +74,18 @@ namespace LanvaNia.OneDrive
 
             if (clientType == AccountType.Personal)
             {
-                var emailAddress = CloudManagementUtility.GetValue(CloudManagementUtility.PropName.PersonalEmailAddress);
-                return emailAddress;
+                return CloudManagementUtility.GetValue(CloudManagementUtility.PropName.PersonalEmailAddress);
             }
             else
             {
-                var emailAddress = CloudManagementUtility.GetValue(CloudManagementUtility.PropName.BusinessEmailAddress);
-                return emailAddress;
+                return CloudManagementUtility.GetValue(CloudManagementUtility.PropName.BusinessEmailAddress);
             }            
         }
 
         /// <summary>
         /// The account type argument is not passed on; the match rests only on the access token.
         /// </summary>
-        public static bool MatchAccountType(AccountType clientTye, string accessToken)
+        public static bool MatchAccountType(AccountType clientType, string accessToken)
         {
             return MisaRa.OneDriveAuthorization.MatchAccountType(accessToken);
         }
@@ -106,9 +104,8 @@ namespace LanvaNia.OneDrive
             string emailAddress = string.Empty;
 
             MisaRa.OneDriveAuthorization.clientType = clientType;
-            var dict = MisaRa.OneDriveAuthorization.ServiceAuthorizedStatus(accessToken, accessTokenExpiryTime, refreshToken, DicSettings, out emailAddress, resourceId, endpointUri);
             // The service result replaces the shared settings outright, even when it is null.
-            DicSettings = dict;
+            DicSettings = MisaRa.OneDriveAuthorization.ServiceAuthorizedStatus(accessToken, accessTokenExpiryTime, refreshToken, DicSettings, out emailAddress, resourceId, endpointUri);
 
             // The stored email keeps its old value when the service reports none, so an empty
             // reply does not sign the account out.
@@ -154,7 +151,7 @@ namespace LanvaNia.OneDrive
         public static void OneDriveRevokeAccess(AccountType clientType)
         {
             MisaRa.OneDriveAuthorization.clientType = clientType;
-            var dict = MisaRa.OneDriveAuthorization.RevokeServiceAccess(DicSettings);
+            MisaRa.OneDriveAuthorization.RevokeServiceAccess(DicSettings);
 
             if (clientType == AccountType.Personal)
             {
