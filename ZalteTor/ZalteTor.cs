@@ -87,18 +87,18 @@ namespace ZalteTor
 
             int nw, nh;
             double xFactor = 0;
-            double ratio = (double)w / (double)h;
+            double ratio = (double)w / h;
             if( w > h )
             {
                 nw = RESIZE_WIDTH;
-                nh = (int)( (double)nw / ratio );
-                xFactor = ( (double)nw / (double)RESIZE_WIDTH );
+                nh = (int)( nw / ratio );
+                xFactor = ( (double)nw / RESIZE_WIDTH );
             }
             else
             {
                 nh = RESIZE_WIDTH;
-                nw = (int)( (double)nh * ratio );
-                xFactor = ( (double)nh / (double)RESIZE_WIDTH );
+                nw = (int)( nh * ratio );
+                xFactor = ( (double)nh / RESIZE_WIDTH );
             }
 
             Imaging.Resize( img, nw, nh, InterpolationMode.HighQualityBicubic );
@@ -110,35 +110,33 @@ namespace ZalteTor
         /// is rotated. level is a bit mask of IP_DESPECKLE and IP_EDGE, and IP_NONE skips both.
         /// Always returns true.
         /// </summary>
-        public bool Deskew( int image, int maxAngle, int level = 3 )
+        public bool Deskew( int image, int maxAngle, int level = IP_DESPECKLE | IP_EDGE )
         {
             _sLastError = "";
-
-            System.Drawing.Color b = Imaging.ARGB( (byte)0, (byte)0, (byte)0 );
 
             int img = Imaging.CreateClonedGdPictureImage( image );
             // Measuring on a 400 pixel copy keeps skew detection fast, and the angle measured
             // there holds for the full-size image.
             double factor = Resize( img );
 
-            GdPictureStatus stat = Imaging.FxGrayscale( img );
+            Imaging.FxGrayscale( img );
 
             if( ( level & IP_DESPECKLE ) == IP_DESPECKLE )
                 Imaging.FxDespeckle( img );
 
             // The blur is always applied to damp noise that would mislead skew detection.
-            GdPictureStatus stat2 = Imaging.FxGaussian( img, 5 );
+            Imaging.FxGaussian( img, 5 );
 
             if( ( level & IP_EDGE ) == IP_EDGE )
             {
-                GdPictureStatus stat3 = Imaging.FxEdgeEnhance( img );
+                Imaging.FxEdgeEnhance( img );
             }
 
             // The probe delta that gave the strongest skew signal is the search range handed to
             // GetSkewAngle below.
             int angle = FindBestDelta( img );
 
-            float fSkewAngle = (float)Imaging.GetSkewAngle( img, (float)angle, 0.25F, true );
+            float fSkewAngle = (float)Imaging.GetSkewAngle( img, angle, 0.25F, true );
             // The measured angle is inverted and folded into roughly -45..45 degrees so the page
             // is only straightened, never turned a quarter turn. For example 350 becomes -10, 290
             // becomes 20 and 60 becomes -30.
@@ -164,7 +162,7 @@ namespace ZalteTor
 
             // The rotation is applied to the caller's image; the clone is only for measurement and
             // is released afterwards.
-            stat = Imaging.RotateAngle( image, fSkewAngle );
+            Imaging.RotateAngle( image, fSkewAngle );
 
             Imaging.ReleaseGdPictureImage( img );
             return true;
@@ -184,7 +182,7 @@ namespace ZalteTor
 
             for( int delta = 10; delta <= 100; delta += 20 )
             {
-                fSkew = (float)Imaging.GetSkewAngle( img, (float)delta );
+                fSkew = (float)Imaging.GetSkewAngle( img, delta );
                 f = Math.Abs( fSkew );
                 if( f > maxDiff )
                 {
@@ -196,7 +194,7 @@ namespace ZalteTor
             {
                 for( int delta = 20; delta <= 100; delta += 20 )
                 {
-                    fSkew = (float)Imaging.GetSkewAngle( img, (float)delta );
+                    fSkew = (float)Imaging.GetSkewAngle( img, delta );
                     f = Math.Abs( fSkew );
                     if( f > maxDiff )
                     {
@@ -281,7 +279,7 @@ namespace ZalteTor
                     // does nothing if the folder already exists.
                     if( !System.IO.File.Exists( d ) )
                     {
-                        System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory( d );
+                        System.IO.Directory.CreateDirectory( d );
                     }
 
                     // This concatenation assumes the string from StringTable ends with a path
@@ -321,32 +319,31 @@ namespace ZalteTor
             try
             {
                 string fontfamily = StringTable.GetString( 101 );
-                GdPicture12.FontStyle FontStyle = GdPicture12.FontStyle.FontStyleRegular;
+                GdPicture12.FontStyle fontStyle = GdPicture12.FontStyle.FontStyleRegular;
                 float fFontSize = 12;
 
                 //Get image dimensions..
                 int width, height;
                 height = Imaging.GetHeight( img );
                 width = Imaging.GetWidth( img );
-                int depth = Imaging.GetBitDepth( img );
 
                 //measure the text in pixels...
-                float heightForText = Imaging.GetTextHeight( img, textToBurn, fontfamily, fFontSize, FontStyle );
-                float textWidth = Imaging.GetTextWidth( img, textToBurn, fontfamily, fFontSize, FontStyle );
+                float heightForText = Imaging.GetTextHeight( img, textToBurn, fontfamily, fFontSize, fontStyle );
+                float textWidth = Imaging.GetTextWidth( img, textToBurn, fontfamily, fFontSize, fontStyle );
 
                 //Expand the image to handle the text...
                 int newHeight = ( int )heightForText + 4;
-                GdPictureStatus stat = Imaging.AddBorderBottom( img, newHeight, System.Drawing.Color.White );
+                Imaging.AddBorderBottom( img, newHeight, System.Drawing.Color.White );
 
                 height = Imaging.GetHeight( img );
                 // y is placed 2 pixels below the top of the new strip, measured from the new total
                 // height.
                 int y = height - newHeight + 2;
 
-                int x = ( int )( ( (double)width - (double)textWidth ) / 2 );
+                int x = ( int )( ( (double)width - textWidth ) / 2 );
                 if( x < 0 ) x = 0;
 
-                GdPictureStatus status = Imaging.DrawText( img, textToBurn, x, y, fFontSize, FontStyle, System.Drawing.Color.Black, fontfamily, true );
+                Imaging.DrawText( img, textToBurn, x, y, fFontSize, fontStyle, System.Drawing.Color.Black, fontfamily, true );
 
                 return true;
             }
@@ -358,9 +355,8 @@ namespace ZalteTor
 
         public bool CopyToClipboard( int image )
         {
-            bool retVal = true;
-            GdPictureStatus stat = Imaging.CopyToClipboard( image );
-            return retVal;
+            Imaging.CopyToClipboard( image );
+            return true;
         }
 
         /// <summary>
@@ -388,15 +384,15 @@ namespace ZalteTor
             {
                 if( text.Length > 0 )
                 {
-                    bool bLRTemp = BurnTextInImage( ref img, text );
+                    BurnTextInImage( ref img, text );
                 }
             }
 
             int width = Imaging.GetWidth( img );
             int height = Imaging.GetHeight( img );
 
-            float widthToPrint = (float)width / (float)dpi;  //Convert pixels to inches...
-            float heightToPrint = (float)height / (float)dpi;
+            float widthToPrint = (float)width / dpi;  //Convert pixels to inches...
+            float heightToPrint = (float)height / dpi;
 
             if( bShowPrintDialog )
             {
@@ -405,7 +401,7 @@ namespace ZalteTor
                 else
                 {
                     Imaging.PrintSetAlignment( PrintAlignment.PrintAlignmentCenter );
-                    bool res = Imaging.PrintDialogBySize( img, 0.5F, 0.5F, widthToPrint, heightToPrint );
+                    Imaging.PrintDialogBySize( img, 0.5F, 0.5F, widthToPrint, heightToPrint );
                 }
             }
             else
@@ -420,7 +416,7 @@ namespace ZalteTor
                 }
 
             }
-            GdPictureStatus stat = Imaging.ReleaseGdPictureImage( img );
+            Imaging.ReleaseGdPictureImage( img );
 
             return retVal;
         }
@@ -440,12 +436,12 @@ namespace ZalteTor
                 {
                     Bitmap newBmp = new Bitmap( Imaging.GetBitmapFromGdPictureImage( img ) );
 
-                    stat = Imaging.ReleaseGdPictureImage( img );
+                    Imaging.ReleaseGdPictureImage( img );
                     return newBmp;
                 }
                 else
                 {
-                    stat = Imaging.ReleaseGdPictureImage( img );
+                    Imaging.ReleaseGdPictureImage( img );
                     return null;
                 }
             }
@@ -482,7 +478,7 @@ namespace ZalteTor
                     {
                         if( imgTiff != 0 )
                         {
-                            var status = Imaging.TiffAppendPageFromGdPictureImage( imgTiff, image );
+                            Imaging.TiffAppendPageFromGdPictureImage( imgTiff, image );
                         }
                     }
                     images[ i ].ClearImage();
@@ -494,7 +490,7 @@ namespace ZalteTor
                 if( imgTiff != 0 )
                 {
                     stat = Imaging.PdfCreateFromMultipageTIFF( imgTiff, path, false, author, creator, keywords, title, subject );
-                    var clearImgTemp = Imaging.ReleaseGdPictureImage( imgTiff );
+                    Imaging.ReleaseGdPictureImage( imgTiff );
                 }
                 if( stat == GdPictureStatus.OK )
                 {
@@ -608,9 +604,7 @@ namespace ZalteTor
         private static Bitmap CropBitmap( Bitmap bitmap, Rectangle cropRectangle )
         {
             //Do the actual cropping
-            System.Drawing.Imaging.PixelFormat newPixFormat = bitmap.PixelFormat;
-            Bitmap cropped = bitmap.Clone( cropRectangle, newPixFormat );
-            return cropped;
+            return bitmap.Clone( cropRectangle, bitmap.PixelFormat );
         }
         private Bitmap ResizeBitmap( Bitmap sourceBMP, Size s )
         {
@@ -630,20 +624,20 @@ namespace ZalteTor
         /// </summary>
         private void getFace( Bitmap srcImage, ref Rectangle rectFace, bool bIsPassport )
         {
-            Accord.Vision.Detection.HaarObjectDetector _detector;
+            Accord.Vision.Detection.HaarObjectDetector detector;
 
             HaarCascade c = new FaceHaarCascade();
-            _detector = new HaarObjectDetector( c, 30, ObjectDetectorSearchMode.NoOverlap, 1.5f, ObjectDetectorScalingMode.GreaterToSmaller );
+            detector = new HaarObjectDetector( c, 30, ObjectDetectorSearchMode.NoOverlap, 1.5f, ObjectDetectorScalingMode.GreaterToSmaller );
 
-            _detector.UseParallelProcessing = true;
+            detector.UseParallelProcessing = true;
 
             if( bIsPassport ) srcImage.RotateFlip( RotateFlipType.Rotate180FlipNone );
 
 
             // 8 bpp indexed images have one channel; others use channel 1.
-            _detector.Channel = ( srcImage.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed ) ? 0 : 1;
+            detector.Channel = ( srcImage.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed ) ? 0 : 1;
 
-            Rectangle[] faces = _detector.ProcessFrame( srcImage );
+            Rectangle[] faces = detector.ProcessFrame( srcImage );
             int bestArea = 0;
             rectFace = new Rectangle();
             rectFace.X = rectFace.Y = -1;
@@ -773,18 +767,18 @@ namespace ZalteTor
             _sLastError = "";
 
             int width, height, x = 0, y = 0;
-            int imgTest = Imaging.CreateClonedGdPictureImage( image );
+            int imgDenoised = Imaging.CreateClonedGdPictureImage( image );
 
-            GdPictureStatus stat = Imaging.FxGrayscale( imgTest );
-            Imaging.FxDespeckleMore( imgTest );
-            GdPictureStatus stat2 = Imaging.FxGaussian( imgTest, 3 );
+            Imaging.FxGrayscale( imgDenoised );
+            Imaging.FxDespeckleMore( imgDenoised );
+            Imaging.FxGaussian( imgDenoised, 3 );
 
 
-            int imgTest3 = Imaging.CreateClonedGdPictureImage( imgTest );
-            Imaging.CropBlackBorders( imgTest3, level );
+            int imgBlackBordersCropped = Imaging.CreateClonedGdPictureImage( imgDenoised );
+            Imaging.CropBlackBorders( imgBlackBordersCropped, level );
 
-            width = Imaging.GetWidth( imgTest3 );
-            height = Imaging.GetHeight( imgTest3 );
+            width = Imaging.GetWidth( imgBlackBordersCropped );
+            height = Imaging.GetHeight( imgBlackBordersCropped );
 
             int heightOriginal = Imaging.GetHeight( image );
             int widthOriginal = Imaging.GetWidth( image );
@@ -795,43 +789,43 @@ namespace ZalteTor
             else
                 sizeAreaToCompare = widthOriginal / 2;
 
-            int currentPromColour;
-            int promToCompare = getPromColour( image, 0, 0, sizeAreaToCompare );
+            int currentAverageColour;
+            int averageToCompare = getAverageColour( image, 0, 0, sizeAreaToCompare );
             ReferencePoint refPoint = ReferencePoint.ReferencePointTopLeft;
 
-            currentPromColour = getPromColour( image, widthOriginal - sizeAreaToCompare - 1, 0, sizeAreaToCompare );
-            if( currentPromColour < promToCompare )
+            currentAverageColour = getAverageColour( image, widthOriginal - sizeAreaToCompare - 1, 0, sizeAreaToCompare );
+            if( currentAverageColour < averageToCompare )
             {
                 refPoint = ReferencePoint.ReferencePointTopRight;
-                promToCompare = currentPromColour;
+                averageToCompare = currentAverageColour;
             }
-            currentPromColour = getPromColour( image, widthOriginal - sizeAreaToCompare - 1, heightOriginal - sizeAreaToCompare - 1, sizeAreaToCompare );
-            if( currentPromColour < promToCompare )
+            currentAverageColour = getAverageColour( image, widthOriginal - sizeAreaToCompare - 1, heightOriginal - sizeAreaToCompare - 1, sizeAreaToCompare );
+            if( currentAverageColour < averageToCompare )
             {
                 refPoint = ReferencePoint.ReferencePointBottomRight; //3
-                promToCompare = currentPromColour;
+                averageToCompare = currentAverageColour;
             }
-            currentPromColour = getPromColour( image, 0, heightOriginal - sizeAreaToCompare - 1, sizeAreaToCompare );
-            if( currentPromColour < promToCompare )
+            currentAverageColour = getAverageColour( image, 0, heightOriginal - sizeAreaToCompare - 1, sizeAreaToCompare );
+            if( currentAverageColour < averageToCompare )
             {
                 refPoint = ReferencePoint.ReferencePointBottomLeft; //2
-                promToCompare = currentPromColour;
+                averageToCompare = currentAverageColour;
             }
 
 
-            // width and height enter holding imgTest3's size after CropBlackBorders and are
-            // overwritten by CropBorders.
-            GdPictureStatus stat3 = Imaging.CropBorders( imgTest, level, refPoint, ref x, ref y, ref width, ref height );
+            // width and height enter holding imgBlackBordersCropped's size after CropBlackBorders
+            // and are overwritten by CropBorders.
+            Imaging.CropBorders( imgDenoised, level, refPoint, ref x, ref y, ref width, ref height );
 
             //Con esto nos aseguramos de no aumentar el tamano de la imagen original por si fuera que en la operacion anterior intento corregir las medidas erroneamente
             if( x + width >= widthOriginal ) width = widthOriginal - x - 1;
             if( y + height >= heightOriginal ) height = heightOriginal - y - 1;
 
             // The -1s together with the clamps above keep the crop strictly inside the original.
-            GdPictureStatus stat4 = Imaging.Crop( image, x, y, width - 1, height - 1 );
+            Imaging.Crop( image, x, y, width - 1, height - 1 );
 
-            var clearImg = Imaging.ReleaseGdPictureImage( imgTest );
-            var clearImg2 = Imaging.ReleaseGdPictureImage( imgTest3 );
+            Imaging.ReleaseGdPictureImage( imgDenoised );
+            Imaging.ReleaseGdPictureImage( imgBlackBordersCropped );
 
             return true;
         }
@@ -840,7 +834,7 @@ namespace ZalteTor
         /// Mean byte value of a square block. Above 24 bpp the buffer still holds three bytes per
         /// pixel. sizeOfImageRect must be nonzero.
         /// </summary>
-        private int getPromColour( int img, int xImageRect, int yImageRect, int sizeOfImageRect )
+        private int getAverageColour( int img, int xImageRect, int yImageRect, int sizeOfImageRect )
         {
             int totalPixels = sizeOfImageRect * sizeOfImageRect;
             int depth = Imaging.GetBitDepth( img );
@@ -848,17 +842,13 @@ namespace ZalteTor
                 totalPixels = totalPixels * 3;  //Because of the three colours..
             byte[] arrbytPixels = new byte[ totalPixels ];
 
-            var stat = Imaging.GetPixelArrayByte( img, ref arrbytPixels, xImageRect, yImageRect, sizeOfImageRect, sizeOfImageRect );
+            Imaging.GetPixelArrayByte( img, ref arrbytPixels, xImageRect, yImageRect, sizeOfImageRect, sizeOfImageRect );
 
-            long acumColours = 0;
+            long colourSum = 0;
             for( int i = 0; i < totalPixels; i++ )
-                acumColours += arrbytPixels[ i ];
+                colourSum += arrbytPixels[ i ];
 
-            arrbytPixels = null;
-
-            int value = (int)( acumColours / totalPixels );
-
-            return value;
+            return (int)( colourSum / totalPixels );
         }
 
 
@@ -923,8 +913,7 @@ namespace ZalteTor
             }
 
 
-            Color b = System.Drawing.Color.Black;
-            totalImage = Imaging.CreateNewGdPictureImage( totalWidth, totalHeight, bitDepth, b );
+            totalImage = Imaging.CreateNewGdPictureImage( totalWidth, totalHeight, bitDepth, System.Drawing.Color.Black );
             nImage = 0;
             totalHeight = 0;
 
@@ -950,8 +939,8 @@ namespace ZalteTor
                                 pixLen = 3;
 
                             byte[] buf = new byte[ width * height * pixLen ];
-                            var stat = Imaging.GetPixelArrayByte( img, ref buf, 0, 0, width, height );
-                            var stat2 = Imaging.SetPixelArrayByte( totalImage, buf, xpos, totalHeight, width, height );
+                            Imaging.GetPixelArrayByte( img, ref buf, 0, 0, width, height );
+                            Imaging.SetPixelArrayByte( totalImage, buf, xpos, totalHeight, width, height );
 
                             xpos = xpos + width;
                             if( height > maxy ) maxy = height;
@@ -978,8 +967,8 @@ namespace ZalteTor
 
         public bool Rotate( int image, float angle )
         {
-            GdPictureStatus success = Imaging.RotateAngle( image, angle );
-            if( success == GdPictureStatus.OK )
+            GdPictureStatus status = Imaging.RotateAngle( image, angle );
+            if( status == GdPictureStatus.OK )
                 return true;
             return false;
         }
