@@ -88,7 +88,7 @@ namespace PrinoDex
             // With logging on, the TWAIN log is written to a fixed path.
             if (m_bLogging)
             {
-                bool alreadyStarted = Imaging.TwainLogStart("C:\\Temp\\TwainLog.txt");
+                Imaging.TwainLogStart("C:\\Temp\\TwainLog.txt");
             }
 
             // The local TWAINDSM.dll is used only when it sits beside this assembly. Otherwise the
@@ -105,9 +105,9 @@ namespace PrinoDex
             m_backgroundWorker = new BackgroundWorker();
             m_backgroundWorker.WorkerReportsProgress = true;
             m_backgroundWorker.WorkerSupportsCancellation = true;
-            m_backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
-            m_backgroundWorker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
-            m_backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+            m_backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+            m_backgroundWorker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker_ProgressChanged);
+            m_backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
             m_iCompleteScanCount = 8;
             m_bCompletedDueToImageDetect = false;
         }
@@ -124,7 +124,7 @@ namespace PrinoDex
             m_bLogging = logging;
             if (m_bLogging)
             {
-                bool alreadyStarted = Imaging.TwainLogStart(path);
+                Imaging.TwainLogStart(path);
             }
         }
         /// <summary>
@@ -315,7 +315,7 @@ namespace PrinoDex
                     m_sCurrentSource = "";
 
                     GdPicture12.TwainStatus twainState = Imaging.TwainGetState();
-                    bool bRtn = Imaging.TwainCloseSource();
+                    Imaging.TwainCloseSource();
 
                     //you can check twainState here
                 }
@@ -354,7 +354,7 @@ namespace PrinoDex
                     return true;
                 }
             }
-            if (String.Equals(source, ("Canon 5000-1Fi"), StringComparison.CurrentCultureIgnoreCase))
+            if (String.Equals(source, "Canon 5000-1Fi", StringComparison.CurrentCultureIgnoreCase))
             {
                 GdPicture12.TwainStatus twainState = Imaging.TwainGetState();
                 if (twainState >= GdPicture12.TwainStatus.TWAIN_SOURCE_OPEN)
@@ -371,10 +371,10 @@ namespace PrinoDex
             return false;
         }
 
-        private void CheckForSpecialHandlingNeeds(bool bDuplexSet, int ERR)
+        private void CheckForSpecialHandlingNeeds(bool bAccepted, int errorFlag)
         {
-            if (!bDuplexSet)
-                m_iErrors |= ERR;
+            if (!bAccepted)
+                m_iErrors |= errorFlag;
         }
 
         /// <summary>
@@ -388,18 +388,18 @@ namespace PrinoDex
             m_bProductSupportsAutomaticDeskew = false;
             m_iErrors = 0;
             Imaging.TwainSetHideUI(!setting.ShowUI);
-            bool a = Imaging.TwainIsAutoFeedAvailable();
-            if (a)
+            bool available = Imaging.TwainIsAutoFeedAvailable();
+            if (available)
             {
                 // Auto feed and auto scan are turned off, so each page comes from one acquire call
                 // in the Scan loop.
-                bool b = Imaging.TwainSetAutoFeed(false);
-                CheckForSpecialHandlingNeeds(b, SCANNER_ERR_AUTO_FEED);
+                bool autoFeedSet = Imaging.TwainSetAutoFeed(false);
+                CheckForSpecialHandlingNeeds(autoFeedSet, SCANNER_ERR_AUTO_FEED);
             }
-            a = Imaging.TwainIsAutoScanAvailable();
-            if (a)
+            available = Imaging.TwainIsAutoScanAvailable();
+            if (available)
             {
-                bool b = Imaging.TwainSetAutoScan(false);
+                Imaging.TwainSetAutoScan(false);
             }
             int dpi = setting.GetActualDPI();
             bool ok = Imaging.TwainSetResolution(dpi);
@@ -407,19 +407,19 @@ namespace PrinoDex
                 CheckForSpecialHandlingNeeds(ok, SCANNER_ERR_DPI);
             switch (setting.Color)
             {
-                case 3: //bw
+                case QuickScanSettings.COLOR_BW:
                     ok = Imaging.TwainSetPixelType(GdPicture12.TwainPixelType.TWPT_BW);
                     CheckForSpecialHandlingNeeds(ok, SCANNER_ERR_COLOR);
                     ok = Imaging.TwainSetBitDepth(1);
                     CheckForSpecialHandlingNeeds(ok, SCANNER_ERR_BIT_DEPTH);
                     break;
-                case 2: // gray
+                case QuickScanSettings.COLOR_GRAYSCALE:
                     ok = Imaging.TwainSetPixelType(GdPicture12.TwainPixelType.TWPT_GRAY);
                     CheckForSpecialHandlingNeeds(ok, SCANNER_ERR_COLOR);
                     ok = Imaging.TwainSetBitDepth(8);
                     CheckForSpecialHandlingNeeds(ok, SCANNER_ERR_BIT_DEPTH);
                     break;
-                case 1: //color
+                case QuickScanSettings.COLOR_COLOR:
                     ok = Imaging.TwainSetPixelType(GdPicture12.TwainPixelType.TWPT_RGB);
                     if (!ok)
                         CheckForSpecialHandlingNeeds(ok, SCANNER_ERR_COLOR);
@@ -446,7 +446,7 @@ namespace PrinoDex
             if (ok && setting.Deskew)
             {
                 m_bProductSupportsAutomaticDeskew = true;
-                bool deskeying = Imaging.TwainSetAutomaticDeskew(true);
+                Imaging.TwainSetAutomaticDeskew(true);
             }
             // Automatic Border Detection
             ok = Imaging.TwainIsAutomaticBorderDetectionAvailable();
@@ -455,20 +455,20 @@ namespace PrinoDex
             if (ok)
             {
                 m_bProductSupportsAutomaticBorderDetection = true;
-                bool autoborder = Imaging.TwainSetAutomaticBorderDetection(true);
+                Imaging.TwainSetAutomaticBorderDetection(true);
             }
             // Enable automatic brightness
             ok = Imaging.TwainIsAutoBrightnessAvailable();
             if (ok)
             {
-                bool bBrightness = Imaging.TwainSetAutoBrightness(true);
+                Imaging.TwainSetAutoBrightness(true);
             }
 
             // The standard blank-page capability is preferred. The custom capability is used only
             // for sources on the name list that also answer a read of it.
             if (HasBlankPageRemoval())
             {
-                bool blanking = Imaging.TwainSetAutomaticDiscardBlankPages(setting.BlankPageRemoval);
+                Imaging.TwainSetAutomaticDiscardBlankPages(setting.BlankPageRemoval);
             }
             else
             {
@@ -485,8 +485,8 @@ namespace PrinoDex
         }
 
         /// <summary>
-        /// FileExtension codes map to save formats as 2→1, 1→2, 0→4 and 3→8. For the manual type,
-        /// the format comes from the dialog.
+        /// Each FileExtension type maps to the ZalteTor save format of the same name. For the manual
+        /// type, the format comes from the dialog.
         /// </summary>
         private string CalculateSceneFileName(QuickScanSettings setting, int iCurPage, ref int format)
         {
@@ -494,34 +494,34 @@ namespace PrinoDex
 
             switch (setting.FileType)
             {
-                case 2: //batch one file per scan command
+                case QuickScanSettings.FILE_ASCENDING: //batch one file per scan command
                     fileName = CalculateSceneFileBatch(setting);
                     break;
-                case 1: //batch one file per page
+                case QuickScanSettings.FILE_DATE: //batch one file per page
                     fileName = CalculateSceneFilePerPage(setting, iCurPage);
                     break;
-                case 0: //no batch
+                case QuickScanSettings.FILE_FIXED: //no batch
                     fileName = CalculateSceneFileNoBatch(setting, iCurPage);
                     break;
-                case 3://manual
+                case QuickScanSettings.FILE_PROMPTED: //manual
                     SetSaveAsByManual(ref fileName, ref format);
                     break;
             }
-            if (setting.FileType != 3)
+            if (setting.FileType != QuickScanSettings.FILE_PROMPTED)
             {
                 switch (setting.FileExtension)
                 {
-                    case 2:
-                        format = 1;
+                    case QuickScanSettings.FILE_JPG:
+                        format = ZalteTor.ZalteTor.FILE_JPG;
                         break;
-                    case 1:
-                        format = 2;
+                    case QuickScanSettings.FILE_TIF:
+                        format = ZalteTor.ZalteTor.FILE_TIF;
                         break;
-                    case 0:
-                        format = 4;
+                    case QuickScanSettings.FILE_PDF:
+                        format = ZalteTor.ZalteTor.FILE_PDF;
                         break;
-                    case 3:
-                        format = 8;
+                    case QuickScanSettings.FILE_SEARCHABLE_PDF:
+                        format = ZalteTor.ZalteTor.FILE_SEARCHABLE_PDF;
                         break;
                 }
             }
@@ -578,16 +578,16 @@ namespace PrinoDex
             // save exportable multipage files
             switch (setting.FileExtension)
             {
-                case 2: // jpeg
+                case QuickScanSettings.FILE_JPG:
                     sExt = "jpg";
                     break;
-                case 3: // searchable pdf
+                case QuickScanSettings.FILE_SEARCHABLE_PDF:
                     sExt = "pdf";
                     break;
-                case 0:// "pdf" :
+                case QuickScanSettings.FILE_PDF:
                     sExt = "pdf";
                     break;
-                case 1:// "tiff" :
+                case QuickScanSettings.FILE_TIF:
                     sExt = "tiff";
                     break;
             }
@@ -632,45 +632,45 @@ namespace PrinoDex
         /// </summary>
         public List<PaperSizeInfo> getPaperSizes()
         {
-            List<PaperSizeInfo> psinf = new List<PaperSizeInfo>();
+            List<PaperSizeInfo> paperSizes = new List<PaperSizeInfo>();
             int count = Imaging.TwainGetAvailablePaperSizeCount();
-            psinf.Add(new PaperSizeInfo(0, "Legal"));
-            psinf.Add(new PaperSizeInfo(1, "Letter"));
+            paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_NONE, "Legal"));
+            paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_MAXSIZE, "Letter"));
             for (int i = 1; i <= count; ++i)
             {
                 TwainPaperSize paperSize = Imaging.TwainGetAvailablePaperSizeNo(i);
                 switch (paperSize)
                 {
                     case TwainPaperSize.A4:
-                        psinf.Add(new PaperSizeInfo(5, "A4 Letter"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_A4, "A4 Letter"));
                         break;
                     case TwainPaperSize.A5:
-                        psinf.Add(new PaperSizeInfo(12, "B5 Letter"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_A5, "B5 Letter"));
                         break;
                     case TwainPaperSize.A6:
-                        psinf.Add(new PaperSizeInfo(13, "Executive"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_A6, "Executive"));
                         break;
                     case TwainPaperSize.ISOB5:
-                        psinf.Add(new PaperSizeInfo(14, "U.S. Letter"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_ISOB5, "U.S. Letter"));
                         break;
                     case TwainPaperSize.BUSINESSCARD:
-                        psinf.Add(new PaperSizeInfo(6, "A6 Postcard"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_BUS_CARD, "A6 Postcard"));
                         break;
                     case TwainPaperSize.USSTATEMENT:
-                        psinf.Add(new PaperSizeInfo(11, "Business Card"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_STATEMENT, "Business Card"));
                         break;
                     case TwainPaperSize.USEXECUTIVE:
-                        psinf.Add(new PaperSizeInfo(7, "Custom"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_EXECUTIVE, "Custom"));
                         break;
                     case TwainPaperSize.USLEGAL:
-                        psinf.Add(new PaperSizeInfo(9, "B0"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_LEGAL, "B0"));
                         break;
                     case TwainPaperSize.USLETTER:
-                        psinf.Add(new PaperSizeInfo(10, "B1"));
+                        paperSizes.Add(new PaperSizeInfo(QuickScanSettings.LAYOUT_LETTER, "B1"));
                         break;
                 }
             }
-            return psinf;
+            return paperSizes;
         }
 
         /// <summary>
@@ -681,29 +681,29 @@ namespace PrinoDex
         private bool SetPaperSize(QuickScanSettings oQuickSettings)
         {
             bool retVal = false;
-            bool bRet = SetAutoSize(false); //YOU MUST TURN OFF AUTOSIZE.
+            SetAutoSize(false); //YOU MUST TURN OFF AUTOSIZE.
             switch (oQuickSettings.Layout)
             {
-                case 5: //A4 Letter :
+                case QuickScanSettings.LAYOUT_A4: //A4 Letter :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.A4); break;
-                case 12: //B5 Letter :
+                case QuickScanSettings.LAYOUT_A5: //B5 Letter :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.A5); break;
-                case 13: //Executive :
+                case QuickScanSettings.LAYOUT_A6: //Executive :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.A6); break;
-                case 14: //U.S. Letter :
+                case QuickScanSettings.LAYOUT_ISOB5: //U.S. Letter :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.ISOB5); break;
-                case 6: //A6 Postcard :
+                case QuickScanSettings.LAYOUT_BUS_CARD: //A6 Postcard :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.BUSINESSCARD); break;
-                case 7: //Custom :
+                case QuickScanSettings.LAYOUT_EXECUTIVE: //Custom :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.USEXECUTIVE); break;
-                case 9: //B0 :
+                case QuickScanSettings.LAYOUT_LEGAL: //B0 :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.USLEGAL); break;
-                case 10: //B1 :
+                case QuickScanSettings.LAYOUT_LETTER: //B1 :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.USLETTER); break;
-                case 11: //Business Card :
+                case QuickScanSettings.LAYOUT_STATEMENT: //Business Card :
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.USSTATEMENT); break;
                 // Layout 1 asks for the largest area and falls back to no fixed size.
-                case 1: //Letter
+                case QuickScanSettings.LAYOUT_MAXSIZE: //Letter
                     retVal = Imaging.TwainSetPaperSize(TwainPaperSize.MAXSIZE);
                     if (!retVal)
                     {
@@ -712,7 +712,7 @@ namespace PrinoDex
                     break;
                 // Layout 0 relies on driver autosize and falls back to no fixed size. The result
                 // reports whether either step was accepted.
-                case 0: //Legal
+                case QuickScanSettings.LAYOUT_NONE: //Legal
                     retVal = SetAutoSize(true);
                     if (!retVal)
                     {
@@ -829,8 +829,8 @@ namespace PrinoDex
         {
             try
             {
-                int ii = Imaging.TwainGetDuplexMode();
-                if (ii > 0) // one pass or two pass duplex
+                int duplexMode = Imaging.TwainGetDuplexMode();
+                if (duplexMode > 0) // one pass or two pass duplex
                     return true;
             }
             catch (Exception oe)
@@ -849,9 +849,9 @@ namespace PrinoDex
             try
             {
                 CloseSource();
-                bool bSourceOpen = OpenSource(source);
-                int ii = Imaging.TwainGetDuplexMode();
-                if (ii > 0) // one pass or two pass duplex
+                OpenSource(source);
+                int duplexMode = Imaging.TwainGetDuplexMode();
+                if (duplexMode > 0) // one pass or two pass duplex
                     return true;
             }
             catch (Exception oe)
@@ -917,7 +917,7 @@ namespace PrinoDex
 
             string filename = "";
             string fn = "";
-            int facevalue = 1;
+            int format = ZalteTor.ZalteTor.FILE_JPG;
 
 
             for (int i = 0; i < m_oCurrentImages.Count; ++i)
@@ -928,16 +928,16 @@ namespace PrinoDex
                 // which DoScanSettings records.
                 if (m_oQuickSettings.Deskew && !m_bProductSupportsAutomaticDeskew)
                 {
-                    bool ok = m_ImageProcessing.Deskew(img, maxDeskewAngle, c_Deskew);
+                    m_ImageProcessing.Deskew(img, maxDeskewAngle, c_Deskew);
                 }
 
                 if (m_oQuickSettings.AutoCrop && !m_bProductSupportsAutomaticBorderDetection)
                 {
-                    bool crop = m_ImageProcessing.AutoCrop(img, 75, 1); //lots of room to play with number here. have played with what seems to be the best from experience
+                    m_ImageProcessing.AutoCrop(img, 75, 1); //lots of room to play with number here. have played with what seems to be the best from experience
                 }
                 if (m_oQuickSettings.AutoCorrect)
                 {
-                    bool correct = m_ImageProcessing.AutoCorrect(img);
+                    m_ImageProcessing.AutoCorrect(img);
                 }
                 m_oCurrentImages[i].ClearImage();
             }
@@ -945,12 +945,12 @@ namespace PrinoDex
             
             //sending a file to alternate processes only supports single img/page saving to file for now which is why there is this complicated first condidtion
             //to break from the logic. Also cannot save as searchable pdf due to the method of doing so
-            if (m_oCurrentImages.Count == 1 && m_oQuickSettings.FileExtension != 3)
+            if (m_oCurrentImages.Count == 1 && m_oQuickSettings.FileExtension != QuickScanSettings.FILE_SEARCHABLE_PDF)
             {
-                filename = CalculateSceneFileName(m_oQuickSettings, -1, ref facevalue);
+                filename = CalculateSceneFileName(m_oQuickSettings, -1, ref format);
                 filenames.Add(filename);
                 int img = m_oCurrentImages[0].GetImage();
-                if (!m_ImageProcessing.Save(img, filename, facevalue, 90))
+                if (!m_ImageProcessing.Save(img, filename, format, 90))
                     success = false;
                 if (text) fn = filename;
                 ProcessImage(img, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
@@ -961,30 +961,30 @@ namespace PrinoDex
                 int compilation = 0;
                 // PageLayout 0 with rows and columns combines all pages into one image. That image
                 // is saved with the caller's compression and released below.
-                if (m_oQuickSettings.PageLayout == 0 && m_oQuickSettings.UseRowsCols && m_oQuickSettings.FileExtension != 3)
+                if (m_oQuickSettings.PageLayout == QuickScanSettings.PAGE_SINGLE && m_oQuickSettings.UseRowsCols && m_oQuickSettings.FileExtension != QuickScanSettings.FILE_SEARCHABLE_PDF)
                 {
-                    filename = CalculateSceneFileName(m_oQuickSettings, -1, ref facevalue);
+                    filename = CalculateSceneFileName(m_oQuickSettings, -1, ref format);
                     filenames.Add(filename);
-                    bool assemble = m_ImageProcessing.AssembleImages(m_oCurrentImages, m_oQuickSettings.Rows, m_oQuickSettings.Columns, ref compilation);
-                    if (!m_ImageProcessing.Save(compilation, filename, facevalue, compression))
+                    m_ImageProcessing.AssembleImages(m_oCurrentImages, m_oQuickSettings.Rows, m_oQuickSettings.Columns, ref compilation);
+                    if (!m_ImageProcessing.Save(compilation, filename, format, compression))
                         success = false;
                     if (text) fn = filename;
                     ProcessImage(compilation, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
                 }
                 else
                 {
-                    // Searchable output, and TIFF outside layout 0, go into one multi-page file.
+                    // Searchable output, and PDF outside layout 0, go into one multi-page file.
                     // Every other case writes one file per page.
-                    if (!((m_oQuickSettings.FileExtension == 3) ||
-                          (m_oQuickSettings.FileExtension == 0 && m_oQuickSettings.PageLayout != 0)))
+                    if (!((m_oQuickSettings.FileExtension == QuickScanSettings.FILE_SEARCHABLE_PDF) ||
+                          (m_oQuickSettings.FileExtension == QuickScanSettings.FILE_PDF && m_oQuickSettings.PageLayout != QuickScanSettings.PAGE_SINGLE)))
                     {
 
                         for (int i = 0; i < m_oCurrentImages.Count; ++i)
                         {
-                            filename = CalculateSceneFileName(m_oQuickSettings, i + 1, ref facevalue);
+                            filename = CalculateSceneFileName(m_oQuickSettings, i + 1, ref format);
                             filenames.Add(filename);
                             int img = m_oCurrentImages[i].GetImage();
-                            if (!m_ImageProcessing.Save(img, filename, facevalue, 90))
+                            if (!m_ImageProcessing.Save(img, filename, format, 90))
                                 success = false;
                             if (text) fn = filename;
                             ProcessImage(img, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
@@ -994,10 +994,10 @@ namespace PrinoDex
                     else
                     {
                         //create file case has to go here as we are processing text on the entire file - batch processing is ok for text extraction from non-searchable PDF files
-                        filename = CalculateSceneFileName(m_oQuickSettings, -1, ref facevalue);
+                        filename = CalculateSceneFileName(m_oQuickSettings, -1, ref format);
                         filenames.Add(filename);
 
-                        if (m_oQuickSettings.FileExtension != 3)
+                        if (m_oQuickSettings.FileExtension != QuickScanSettings.FILE_SEARCHABLE_PDF)
                             success = m_ImageProcessing.SaveMultiPagePDF(m_oCurrentImages, filename);
                         else
                         {
@@ -1011,7 +1011,7 @@ namespace PrinoDex
                             for (int i = 0; i < m_oCurrentImages.Count; ++i)
                             {
                                 int image = m_oCurrentImages[i].GetImage();
-                                bool printFlag = ProcessImage(image, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
+                                ProcessImage(image, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
                                 m_oCurrentImages[i].ClearImage();
                             }
                         }
@@ -1041,25 +1041,23 @@ namespace PrinoDex
             try
             {
                 System.Drawing.Bitmap bimg = new Bitmap(Imaging.GetBitmapFromGdPictureImage(img));
-                byte[] data = null;
-                ScannedDL ID2d;
+                ScannedDL scan;
 
                 if (!dicScannedDLInfo.ContainsKey(ID))
                 {
-                    ID2d = new ScannedDL();
-                    dicScannedDLInfo.Add(ID, ID2d);
+                    scan = new ScannedDL();
+                    dicScannedDLInfo.Add(ID, scan);
                 }
                 else
-                    ID2d = dicScannedDLInfo[ID];
+                    scan = dicScannedDLInfo[ID];
                 for (int i = 0; i < aryImages.Count; ++i)
                 {
-                    DecodeSingleImage(aryImages[i], ref ID2d);
+                    DecodeSingleImage(aryImages[i], ref scan);
                 }
                 using (MemoryStream stream = new MemoryStream())
                 {
                     bimg.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp);
-                    data = stream.ToArray();
-                    ID2d.ScanIdImageByte = data;
+                    scan.ScanIdImageByte = stream.ToArray();
                     stream.Dispose();
                 }
             }
@@ -1080,22 +1078,21 @@ namespace PrinoDex
                     return;
                 string sBarcode2dInfo = string.Empty;
                 int iBarcodeRotatedAngle = 0;
-                byte[] data = null;
                 System.Drawing.Bitmap bimg = new Bitmap(Imaging.GetBitmapFromGdPictureImage(img));
                 // When the face is on the side opposite the barcode, the barcode search stops once
                 // a barcode has been stored.
                 if (scan.ScanIdXmlBarcodeString.Length == 0 || !m_oQuickSettings.FaceImgSizeOppBarcodeSide)
                     FindBarcode(bimg, ref sBarcode2dInfo, ref iBarcodeRotatedAngle);
-                bool ok = true;
+                bool bNoBarcodeFound = true;
                 if (sBarcode2dInfo != NO_BARCODE && sBarcode2dInfo.Length > 0)
                 {
                     scan.ScanIdXmlBarcodeString = sBarcode2dInfo;
                     scan.ScanIdRotatedAngle = iBarcodeRotatedAngle;
-                    ok = false;
+                    bNoBarcodeFound = false;
                 }
                 // In the opposite-side mode, faces are taken only from images where no barcode was
                 // found in this call. Without that mode, every image is checked.
-                if (m_oQuickSettings.FaceImgSizeOppBarcodeSide && ok || !m_oQuickSettings.FaceImgSizeOppBarcodeSide)
+                if (m_oQuickSettings.FaceImgSizeOppBarcodeSide && bNoBarcodeFound || !m_oQuickSettings.FaceImgSizeOppBarcodeSide)
                 {
                     if (m_oQuickSettings.Barcode2dFaceDetect)
                     {
@@ -1111,8 +1108,7 @@ namespace PrinoDex
                                 if (bface != null)
                                 {
                                     bface.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp);
-                                    data = stream.ToArray();
-                                    scan.ScanIdFaceImageByte = data;
+                                    scan.ScanIdFaceImageByte = stream.ToArray();
                                     scan.FaceImageRectangleArea = rectangleArea;
                                     stream.Dispose();
                                 }
@@ -1137,7 +1133,7 @@ namespace PrinoDex
 
             string filename = "";
             string fn = "";
-            int facevalue = 1;
+            int format = ZalteTor.ZalteTor.FILE_JPG;
 
 
             for (int i = 0; i < m_oCurrentImages.Count; ++i)
@@ -1149,21 +1145,21 @@ namespace PrinoDex
 
                 if (m_oQuickSettings.AutoCrop && !m_bProductSupportsAutomaticBorderDetection)
                 {
-                    bool crop = m_ImageProcessing.AutoCrop(img, 75, 1); //lots of room to play with number here. have played with what seems to be the best from experience
+                    m_ImageProcessing.AutoCrop(img, 75, 1); //lots of room to play with number here. have played with what seems to be the best from experience
                 }
                 if (m_oQuickSettings.AutoCorrect)
                 {
-                    bool correct = m_ImageProcessing.AutoCorrect(img);
+                    m_ImageProcessing.AutoCorrect(img);
                 }
                 m_oCurrentImages[i].ClearImage();
             }
-            if (m_oCurrentImages.Count == 1 && m_oQuickSettings.FileExtension != 3) //sending a file to alternate processes only supports single img/page saving to file for now which is why there is this complicated first condidtion
+            if (m_oCurrentImages.Count == 1 && m_oQuickSettings.FileExtension != QuickScanSettings.FILE_SEARCHABLE_PDF) //sending a file to alternate processes only supports single img/page saving to file for now which is why there is this complicated first condidtion
                                                                                     //to break from the logic. Also cannot save as searchable pdf due to the method of doing so
             {
-                filename = CalculateSceneFileName(m_oQuickSettings, -1, ref facevalue);
+                filename = CalculateSceneFileName(m_oQuickSettings, -1, ref format);
                 filenames.Add(filename);
                 int img = m_oCurrentImages[0].GetImage();
-                if (!m_ImageProcessing.Save(img, filename, facevalue, 90))
+                if (!m_ImageProcessing.Save(img, filename, format, 90))
                     success = false;
                 if (text) fn = filename;
                 ProcessImage(img, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
@@ -1172,28 +1168,28 @@ namespace PrinoDex
             else //multiple images for this save method
             {
                 int compilation = 0;
-                if (m_oQuickSettings.FileExtension != 3 && m_oQuickSettings.PageLayout == 0 && m_oQuickSettings.UseRowsCols)
+                if (m_oQuickSettings.FileExtension != QuickScanSettings.FILE_SEARCHABLE_PDF && m_oQuickSettings.PageLayout == QuickScanSettings.PAGE_SINGLE && m_oQuickSettings.UseRowsCols)
                 {
-                    filename = CalculateSceneFileName(m_oQuickSettings, -1, ref facevalue);
+                    filename = CalculateSceneFileName(m_oQuickSettings, -1, ref format);
                     filenames.Add(filename);
-                    bool assemble = m_ImageProcessing.AssembleImages(m_oCurrentImages, m_oQuickSettings.Rows, m_oQuickSettings.Columns, ref compilation);
-                    if (!m_ImageProcessing.Save(compilation, filename, facevalue, compression))
+                    m_ImageProcessing.AssembleImages(m_oCurrentImages, m_oQuickSettings.Rows, m_oQuickSettings.Columns, ref compilation);
+                    if (!m_ImageProcessing.Save(compilation, filename, format, compression))
                         success = false;
                     if (text) fn = filename;
                     ProcessImage(compilation, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
                 }
                 else
                 {
-                    if (!((m_oQuickSettings.FileExtension == 3) ||
-                          (m_oQuickSettings.FileExtension == 0 && m_oQuickSettings.PageLayout != 0)))
+                    if (!((m_oQuickSettings.FileExtension == QuickScanSettings.FILE_SEARCHABLE_PDF) ||
+                          (m_oQuickSettings.FileExtension == QuickScanSettings.FILE_PDF && m_oQuickSettings.PageLayout != QuickScanSettings.PAGE_SINGLE)))
                     {
 
                         for (int i = 0; i < m_oCurrentImages.Count; ++i)
                         {
-                            filename = CalculateSceneFileName(m_oQuickSettings, i + 1, ref facevalue);
+                            filename = CalculateSceneFileName(m_oQuickSettings, i + 1, ref format);
                             filenames.Add(filename);
                             int img = m_oCurrentImages[i].GetImage();
-                            if (!m_ImageProcessing.Save(img, filename, facevalue, 90))
+                            if (!m_ImageProcessing.Save(img, filename, format, 90))
                                 success = false;
                             if (text) fn = filename;
                             ProcessImage(img, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
@@ -1203,10 +1199,10 @@ namespace PrinoDex
                     else
                     {
                         //create file case has to go here as we are processing text on the entire file - batch processing is ok for text extraction from non-searchable PDF files
-                        filename = CalculateSceneFileName(m_oQuickSettings, -1, ref facevalue);
+                        filename = CalculateSceneFileName(m_oQuickSettings, -1, ref format);
                         filenames.Add(filename);
 
-                        if (m_oQuickSettings.FileExtension != 3)
+                        if (m_oQuickSettings.FileExtension != QuickScanSettings.FILE_SEARCHABLE_PDF)
                             success = m_ImageProcessing.SaveMultiPagePDF(m_oCurrentImages, filename);
                         else
                         {
@@ -1219,7 +1215,7 @@ namespace PrinoDex
                             for (int i = 0; i < m_oCurrentImages.Count; ++i)
                             {
                                 int img = m_oCurrentImages[i].GetImage();
-                                bool printFlag = ProcessImage(img, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
+                                ProcessImage(img, m_oQuickSettings.GetActualDPI(), bShowPrintDialog, bPrintFit, fn);
                                 m_oCurrentImages[i].ClearImage();
                             }
                         }
@@ -1238,7 +1234,7 @@ namespace PrinoDex
             filename = "";
             try
             {
-                string path = string.Empty, fileName = string.Empty, extension = string.Empty, saveString = string.Empty;
+                string path = string.Empty, extension = string.Empty;
 
                 // Filter index 1 is PDF, 2 JPEG and 3 TIFF, set from FileExtension. On cancel the
                 // name stays empty.
@@ -1246,11 +1242,11 @@ namespace PrinoDex
                 dlg.Filter = "PDF (multi-page)|*.pdf|JPEG|*.jpg|TIFF|*.tiff|PNG|*.png";
                 switch (m_oQuickSettings.FileExtension)
                 {
-                    case 0:
+                    case QuickScanSettings.FILE_PDF:
                         dlg.FilterIndex = 1; break;
-                    case 2:
+                    case QuickScanSettings.FILE_JPG:
                         dlg.FilterIndex = 2; break;
-                    case 1:
+                    case QuickScanSettings.FILE_TIF:
                         dlg.FilterIndex = 3; break;
                 }
                 dlg.InitialDirectory = m_oQuickSettings.getPath();
@@ -1261,19 +1257,18 @@ namespace PrinoDex
                     path = dlg.FileName;
                     if (!string.IsNullOrEmpty(path) && !string.IsNullOrWhiteSpace(path))
                     {
-                        fileName = Path.GetFileNameWithoutExtension(path);
                         extension = Path.GetExtension(path);
                         if (extension == ".jpg" || extension == ".JPG")
                         {
-                            format = 1;
+                            format = ZalteTor.ZalteTor.FILE_JPG;
                         }
                         else if (extension == ".pdf")
                         {
-                            format = 4;
+                            format = ZalteTor.ZalteTor.FILE_PDF;
                         }
                         else if (extension == ".tiff" || extension == ".TIFF")
                         {
-                            format = 2;
+                            format = ZalteTor.ZalteTor.FILE_TIF;
                         }
                         filename = path;
                     }
@@ -1317,7 +1312,7 @@ namespace PrinoDex
 
             m_bScanSucceeded = false;
             //close the source down first if it is open
-            bool closed = CloseSource();
+            CloseSource();
 
             GetSourceInfo(source);
 
@@ -1345,9 +1340,9 @@ namespace PrinoDex
             bool ok = Imaging.TwainGetCapCurrentNumeric((GdPicture12.TwainCapabilities)0xBE01, ref val);
             if (ok)
             {
-                bool prompt = Imaging.TwainSetIndicators(true);
+                Imaging.TwainSetIndicators(true);
                 ok = Imaging.TwainSetCapCurrentNumeric((GdPicture12.TwainCapabilities)0xBE01, GdPicture12.TwainItemTypes.TWTY_BOOL, Convert.ToDouble(true));
-                bool dis = Imaging.TwainSetIndicators(false);
+                Imaging.TwainSetIndicators(false);
             }
             else
             {
@@ -1362,9 +1357,9 @@ namespace PrinoDex
             bool ok = Imaging.TwainGetCapCurrentNumeric((GdPicture12.TwainCapabilities)0xBE03, ref val);
             if (ok)
             {
-                bool prompt = Imaging.TwainSetIndicators(true);
+                Imaging.TwainSetIndicators(true);
                 ok = Imaging.TwainSetCapCurrentNumeric((GdPicture12.TwainCapabilities)0xBE03, GdPicture12.TwainItemTypes.TWTY_BOOL, Convert.ToDouble(true));
-                bool dis = Imaging.TwainSetIndicators(false);
+                Imaging.TwainSetIndicators(false);
             }
             else
             {
@@ -1400,7 +1395,7 @@ namespace PrinoDex
                     // RunWorkerCompleted is posted to this thread and could not run while the
                     // thread sleeps.
                     m_backgroundWorker.CancelAsync();
-                    bool BWClosed = m_autoResetEvent.WaitOne(10000);
+                    m_autoResetEvent.WaitOne(10000);
                     while (m_backgroundWorker.IsBusy)
                     {
                         Thread.Sleep(500);
@@ -1411,7 +1406,7 @@ namespace PrinoDex
             else
             {
                 m_backgroundWorker.CancelAsync();
-                bool BWClosed = m_autoResetEvent.WaitOne(10000);
+                m_autoResetEvent.WaitOne(10000);
                 while (m_backgroundWorker.IsBusy)
                 {
                     Thread.Sleep(500);
@@ -1420,7 +1415,7 @@ namespace PrinoDex
             }
         }
 
-        void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             int actionNo = e.ProgressPercentage;
 
@@ -1452,12 +1447,10 @@ namespace PrinoDex
                     m_dtLastExternalWriteForApp = DateTime.Now;
                 }
                 m_dtLastDropOut = DateTime.Now;
-                m_dtLastDropOut = DateTime.Now;
                 if (m_bScanSucceeded)
                     m_bDoubledPageDetectedInFeeder = true;
                 m_bReadyToSave = false;
-                bool readyToSave = IsReadyToSave();
-                if (readyToSave)
+                if (IsReadyToSave())
                 {
                     // A finalized batch returns to the idle state: strip timing is off and the
                     // modified flag is clear.
@@ -1488,8 +1481,8 @@ namespace PrinoDex
             DateTime dtNow = DateTime.Now;
             TimeSpan difference = dtNow - m_dtLastDropOut;
             TimeSpan timeSinceManualScan = dtNow - m_dtLastManualScanTime;
-            double msDifference = (double)difference.TotalMilliseconds;
-            int maxDiff = (Convert.ToInt32(m_iScanTime) * 1000);
+            double msDifference = difference.TotalMilliseconds;
+            int maxDiff = m_iScanTime * 1000;
             if (msDifference > maxDiff)
             {
                 {
@@ -1504,7 +1497,7 @@ namespace PrinoDex
                         string currentSource = m_sCurrentSource;
                         CloseSource();
                         Thread.Sleep(1000);
-                        bool success = OpenSource(currentSource);
+                        OpenSource(currentSource);
                         m_dtLastManualScanTime = DateTime.Now;
                     }
 
@@ -1533,7 +1526,7 @@ namespace PrinoDex
                     // next scan attempt, and then clears the request.
                     if (m_bResume)
                     {
-                        bool bClosed = CloseSource();
+                        CloseSource();
                         OpenSource(CurrentSetting);
                         m_bResume = false;
                     }
@@ -1553,9 +1546,9 @@ namespace PrinoDex
             m_iBWOperation = 1; //waiting
         }
 
-        void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            bool success = CloseSource();
+            CloseSource();
             AutoScan = false;
             if (m_bResumedScanOnClose)
             {
@@ -1579,7 +1572,7 @@ namespace PrinoDex
         /// thread that started the worker when that thread has a Windows Forms synchronization
         /// context.
         /// </summary>
-        void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             m_iBWOperation = 1; //waiting
             BackgroundWorker worker = sender as BackgroundWorker;
@@ -1618,10 +1611,10 @@ namespace PrinoDex
             // Example for PageLayout 0 with 2 rows and 2 columns: with 3 images the count
             // condition holds and readiness waits on m_bModified. With 4 images it fails, so the
             // batch is ready.
-            if ((CurrentSetting.PageLayout != 1 || (CurrentSetting.AutoAddPages && m_bDoubledPageDetectedInFeeder)) && //false blank page - doubled page in the feeder  - don't make a page.
-                (CurrentSetting.PageLayout != 0 || CurrentSetting.UseRowsCols) &&
-                (CurrentSetting.PageLayout != 0 || GetCurrentImageCount() < CurrentSetting.Rows * CurrentSetting.Columns) &&
-                (CurrentSetting.PageLayout != 0 || !m_bCompletedDueToImageDetect || m_bDoubledPageDetectedInFeeder))
+            if ((CurrentSetting.PageLayout != QuickScanSettings.PAGE_MULTI || (CurrentSetting.AutoAddPages && m_bDoubledPageDetectedInFeeder)) && //false blank page - doubled page in the feeder  - don't make a page.
+                (CurrentSetting.PageLayout != QuickScanSettings.PAGE_SINGLE || CurrentSetting.UseRowsCols) &&
+                (CurrentSetting.PageLayout != QuickScanSettings.PAGE_SINGLE || GetCurrentImageCount() < CurrentSetting.Rows * CurrentSetting.Columns) &&
+                (CurrentSetting.PageLayout != QuickScanSettings.PAGE_SINGLE || !m_bCompletedDueToImageDetect || m_bDoubledPageDetectedInFeeder))
                 bReady = m_bModified;
             else
                 bReady = true;
@@ -1729,11 +1722,11 @@ namespace PrinoDex
                     // degrees. The configured Angle then applies to every page.
                     if (m_oQuickSettings.RotateDuplex && iPage == 1)
                     {
-                        bool rotated = m_ImageProcessing.Rotate(img, 180f);
+                        m_ImageProcessing.Rotate(img, 180f);
                     }
                     if (m_oQuickSettings.Angle != 0)
                     {
-                        bool rotated = m_ImageProcessing.Rotate(img, (float)m_oQuickSettings.Angle);
+                        m_ImageProcessing.Rotate(img, m_oQuickSettings.Angle);
                     }
                     iPage++;
                     twainState = Imaging.TwainGetState();
