@@ -24,7 +24,7 @@ namespace PritaTra
         /// <returns>Byte() of PDF</returns>        
         public static byte[] ConvertJpegToPdf(string strFileName)
         {
-            byte[] pDFByte = null;
+            byte[] pdfBytes = null;
             try
             {
                 // The engine is loaded from the folder of this assembly. If it fails to load, the
@@ -41,7 +41,7 @@ namespace PritaTra
 
                     // The resolution and size queries that follow read from the selected image, so
                     // this selection must come first.
-                    int iResult = objPDFLibrary.SelectImage(iImageID);
+                    objPDFLibrary.SelectImage(iImageID);
 
                     int iImageHRes = objPDFLibrary.ImageHorizontalResolution();
                     int iImageVRes = objPDFLibrary.ImageVerticalResolution();
@@ -56,24 +56,24 @@ namespace PritaTra
 
                     // Calculate the size of the image in postscript points
 
-                    double dblImageWidthPoints = ((double)objPDFLibrary.ImageWidth() / (double)iImageHRes) * 72;
+                    double dblImageWidthPoints = ((double)objPDFLibrary.ImageWidth() / iImageHRes) * 72;
                     // Points are inches times 72. For example, 2480 px at 300 dpi gives 2480 / 300
                     // * 72 = 595.2 pt.
-                    double dblImageHeightPoints = ((double)objPDFLibrary.ImageHeight() / (double)iImageVRes) * 72;
+                    double dblImageHeightPoints = ((double)objPDFLibrary.ImageHeight() / iImageVRes) * 72;
 
 
                     // The page is sized exactly to the image, and the image is drawn at full page
                     // size, so it fills the page with no margin or scaling.
                     objPDFLibrary.SetPageDimensions(dblImageWidthPoints, dblImageHeightPoints);
-                    int iErrorCode = objPDFLibrary.SetOrigin(1);
-                    int iErrorCodeDrawImage = objPDFLibrary.DrawImage(0, 0, dblImageWidthPoints, dblImageHeightPoints);
+                    objPDFLibrary.SetOrigin(1);
+                    objPDFLibrary.DrawImage(0, 0, dblImageWidthPoints, dblImageHeightPoints);
 
                     // The result is null when the library did not load. Any exception also yields
                     // null, so callers must check for null.
-                    pDFByte = objPDFLibrary.SaveToString();
+                    pdfBytes = objPDFLibrary.SaveToString();
 
                 }
-                return pDFByte;
+                return pdfBytes;
             }
             catch (Exception)
             {
@@ -93,7 +93,7 @@ namespace PritaTra
         /// <returns>Byte() of Image</returns>
         public static byte[] ConvertPdfToJpeg(string strFileName)
         {
-            byte[] ImageByte = null;
+            byte[] imageBytes = null;
             // This is null when rendering or stacking failed, or when the PDF has no pages. In
             // that case this method returns null too.
             Bitmap bmpOutputImage = ConvertPdfToBitmap(strFileName);
@@ -104,11 +104,11 @@ namespace PritaTra
                     // JPEG is lossy, so bytes from this method are not pixel-exact to the rendered
                     // bitmap.
                     bmpOutputImage.Save(ms, ImageFormat.Jpeg);
-                    ImageByte = ms.ToArray();
+                    imageBytes = ms.ToArray();
                 }
                 bmpOutputImage.Dispose();
             }
-            return ImageByte;
+            return imageBytes;
         }
         #endregion
 
@@ -145,13 +145,12 @@ namespace PritaTra
                     for (int i = 1; i <= iPageCount; i++)
                     {
                         // Each page is rendered at 300 dpi and decoded from the returned bytes.
-                        Bitmap objBitmap = (Bitmap)(System.Drawing.Image)System.Drawing.Image.FromStream(new MemoryStream(objLibrary.RenderPageToString(300, i, 0)));
+                        Bitmap objBitmap = (Bitmap)System.Drawing.Image.FromStream(new MemoryStream(objLibrary.RenderPageToString(300, i, 0)));
                         // This stamps the DPI metadata to match the render DPI, so the pixel and
                         // physical sizes agree.
                         objBitmap.SetResolution(300, 300);
                         lstBitmap.Add(objBitmap);
                     }
-                    // The 300 here is passed on as the output DPI, not as a quality level.
                     bmpImage = GetLanreviaScanningImage(lstBitmap, 300);
                     foreach (Bitmap page in lstBitmap)
                         page.Dispose();
@@ -168,7 +167,7 @@ namespace PritaTra
         /// <summary>
         /// Combines page images into one image, stacked vertically
         /// </summary>
-        private static Bitmap GetLanreviaScanningImage(List<Bitmap> lstBitmap, float imageQuality)
+        private static Bitmap GetLanreviaScanningImage(List<Bitmap> lstBitmap, float dpi)
         {
             Bitmap outputFileImage = null;
             Graphics imageGraph = null;
@@ -190,7 +189,7 @@ namespace PritaTra
                 // The output is as wide as the widest page and as tall as all pages together. For
                 // example, pages of 2550x3300 and 2480x3508 give 2550x6808.
                 outputFileImage = new Bitmap(imageWidth[imageWidth.Count - 1], imageHeight);
-                outputFileImage.SetResolution(imageQuality, imageQuality);
+                outputFileImage.SetResolution(dpi, dpi);
 
                 imageGraph = Graphics.FromImage(outputFileImage);
                 // Narrower pages leave a strip on their right, and this fill color shows there.

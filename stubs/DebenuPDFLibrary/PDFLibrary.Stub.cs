@@ -10,7 +10,7 @@ namespace DebenuPDFLibraryDLL1011
 {
     /// <summary>
     /// The engine's entry points, bound from the engine assembly by name. The hashed slots are the
-    /// ones PDFLibrary.cs invokes; only those a job reaches are bound.
+    /// ones PDFLibrary.cs invokes; only those the library reaches are bound.
     /// </summary>
     internal class PDFLibraryLoader
     {
