@@ -359,7 +359,7 @@ namespace PrinoDex
                 GdPicture12.TwainStatus twainState = Imaging.TwainGetState();
                 if (twainState >= GdPicture12.TwainStatus.TWAIN_SOURCE_OPEN)
                 {
-                    bool bRetVal = Imaging.TwainSetCapCurrentNumeric(GdPicture12.TwainCapabilities.ICAP_UNITS, GdPicture12.TwainItemTypes.TWTY_UINT16, Convert.ToDouble(0));
+                    bool bRetVal = Imaging.TwainSetCapCurrentNumeric(GdPicture12.TwainCapabilities.ICAP_UNITS, GdPicture12.TwainItemTypes.TWTY_UINT16, 0);
                     if (bRetVal)
                     {
                         double capValue = 0;
@@ -817,7 +817,7 @@ namespace PrinoDex
             {
                 bool bRetVal = Imaging.TwainSetCapCurrentNumeric(CAP_CUSTOM_BLANK_PAGE_DETECTION, GdPicture12.TwainItemTypes.TWTY_BOOL, Convert.ToDouble(true));
                 if (!bRetVal) return;
-                bRetVal = Imaging.TwainSetCapCurrentNumeric(CAP_CUSTOM_BLANK_PAGE_REMOVAL, GdPicture12.TwainItemTypes.TWTY_BOOL, Convert.ToDouble(blankPageRemovalSetting));
+                Imaging.TwainSetCapCurrentNumeric(CAP_CUSTOM_BLANK_PAGE_REMOVAL, GdPicture12.TwainItemTypes.TWTY_BOOL, Convert.ToDouble(blankPageRemovalSetting));
             }
             catch (Exception oe)
             {

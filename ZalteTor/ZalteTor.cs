@@ -117,7 +117,7 @@ namespace ZalteTor
             int img = Imaging.CreateClonedGdPictureImage( image );
             // Measuring on a 400 pixel copy keeps skew detection fast, and the angle measured
             // there holds for the full-size image.
-            double factor = Resize( img );
+            Resize( img );
 
             Imaging.FxGrayscale( img );
 
@@ -879,7 +879,6 @@ namespace ZalteTor
             int nImage = 0;
             int totalWidth = 0;
             int totalHeight = 0;
-            int currentHeight = 0;
             short bitDepth = 0;
 
             for( int y = 0; y < rows; y++ )
